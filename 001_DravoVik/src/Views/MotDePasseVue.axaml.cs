@@ -1,0 +1,22 @@
+using Avalonia.Controls;
+using Avalonia.Markup.Xaml;
+using DravoVik.Utilitaires;
+using DravoVik.ViewModels;
+
+namespace DravoVik.Views;
+
+/// <summary>
+/// Implémente all interaction entre la Vue et le ViewModel pour la vue MotDePasseVue
+/// </summary>
+public partial class MotDePasseVue : UserControl
+{
+    /// <summary>
+    /// Initialisation de la vue MotDePasseVue
+    /// </summary>
+    public MotDePasseVue()
+    {
+        // Loads the controls declared in MotDePasseVue.axaml; without this call the view shows
+        // nothing and no bindings apply.
+        InitializeComponent();
+    }
+}
