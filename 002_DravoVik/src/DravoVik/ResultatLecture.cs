@@ -9,4 +9,4 @@ public sealed record MouvementLu(DateOnly Date, string Libelle, decimal Montant,
 /// Lecture d'un fichier déposé : le document et les opérations qu'il contient.
 /// </summary>
 public sealed record ResultatLecture(TypeDocument Type, DonneesPdf Facture, DonneesBulletin Bulletin,
-    string Iban, IReadOnlyList<MouvementLu> Mouvements, bool ADoute, string Erreur, Exception Cause = null);
+    string Iban, IReadOnlyList<MouvementLu> Mouvements, bool ADoute, string? Erreur = null, Exception? Cause = null);

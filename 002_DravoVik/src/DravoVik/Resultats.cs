@@ -1,4 +1,3 @@
-using DravoVik.Core.Modeles;
 using System;
 using System.Collections.Generic;
 

@@ -11,7 +11,7 @@ public static partial class LecturePdfLocale
 
     public record OrdreVirementLu(DateTime? Date, decimal Montant, string Concept, string Beneficiaire, bool Cargo);
 
-    public sealed record SocieteLecture(string Nom, string NumeroFiscal, string AutresNoms);
+    public sealed record SocieteLecture(string Nom = "", string NumeroFiscal = "", string AutresNoms = "");
     private record LigneBloc(string Brut, string Champ, string Valeur);
 
     /// <summary>

@@ -108,6 +108,8 @@ public static partial class LecturePdfLocale
         internal bool IsUnflaggedNumber((decimal, int) x) => !nombres[x.Item2].Item2;
     }
 
+    private sealed record CandidatePair<T1, T2>(T1 First2, T2 Second);
+
     private sealed class NeighbourPairFilter
     {
         public CandidatePair<(decimal, bool, int), (decimal, bool, int)> Pair = null!;

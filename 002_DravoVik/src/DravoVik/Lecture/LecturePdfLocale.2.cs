@@ -5,7 +5,6 @@ using static System.Double;
 using static System.StringComparison;
 using static System.Text.RegularExpressions.RegexOptions;
 using static UglyToad.PdfPig.Content.TextOrientation;
-using static Util;
 
 namespace DravoVik.Lecture;
 

@@ -21,7 +21,7 @@ public static partial class LecturePdfLocale
         double? colonneMontant = colonnesMontant?.FirstOrDefault();
         // True when the first cell starts at or past a known amount column, meaning the row holds
         // only amounts.
-        bool colonnesDejaConnues = colonnesMontant is not null && r.Cellules.Count > 0 && colonnesMontant.Any(c => r.Cellules[0].X1 >= c);
+        bool colonnesDejaConnues = colonnesMontant is not null && r.Cellules.Count > 0 && colonnesMontant.Any(c => r.Cellules[0].X >= c);
 
         List<(decimal Montant, bool Pourcentage)> nombres = [];
         bool quantiteDejaSeparee = false;

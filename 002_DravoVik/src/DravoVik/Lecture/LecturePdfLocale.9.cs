@@ -215,6 +215,9 @@ public static partial class LecturePdfLocale
 
     // Valeur de la première ligne la cellule de laquelle commence par le
     // libellé donné (TVA, N° autoliquidation, etc.).
+    private struct PdfTable { public List<Rangee> rangees; }
+    private struct TextBlock { public List<string> Texts; }
+
     private static string? FindRowValue(string libelle, ref PdfTable a) =>
         a.rangees.Where(r => r.Cellules.Count >= 2 && r.Cellules[0].Texte.StartsWith(libelle, StringComparison.OrdinalIgnoreCase))
                  .Select(r => r.Cellules[1].Texte).FirstOrDefault();

@@ -18,6 +18,8 @@ public class MouvementBancaire
     public int? RelevePage { get; set; }
     public decimal? ReleveHaut { get; set; }
     public decimal? Solde { get; set; }
+    /// <summary>Opération d'un relevé de carte chargée directement sur le compte, hors de la facture de la carte.</summary>
+    public bool EstHorsFacture { get; set; }
 
     /// <summary>
     /// Also true for Norma 43 movements once FaireAchatCarte has rewritten them.

@@ -68,6 +68,7 @@ public static partial class ReleveCartePdf
             if (courant != null && ReCargo().Match(texte) is { Success: true } cargo)
             {
                 courant.DateValeur = Date(cargo.Groups[1].Value);
+                courant.EstHorsFacture = true;
                 // La dépense chargée sur le compte sort du contrôle des totaux.
                 totalEuros -= courantEuros;
                 total -= courantEuros;
