@@ -4,7 +4,7 @@ namespace DravoVik.Previsionnel;
 /// Calendrier des échéances et des hypothèses : premier jour du mois, fréquences admises,
 /// dates d'un échéancier dans une période.
 /// </summary>
-public static class Calcul
+public static partial class Calcul
 {
     /// <summary>Fréquences admises, en mois (null : une seule fois).</summary>
     public static readonly int[] Frequences = [1, 2, 3, 6, 12];
