@@ -25,7 +25,7 @@ public sealed class ApiHttp : IApi
     private readonly HttpClient http;
 
     /// <summary>Adresse de base du serveur.</summary>
-    public static string UrlServeur => "https://api.example:8443";
+    public static string UrlServeur => Environment.GetEnvironmentVariable("DRAVOVIK_SERVEUR") ?? "https://api.example:8443";
 
     /// <summary>Stockage des secrets du porte-clés.</summary>
     public static IStockageSecret Secrets { get; set; } = new SecretsPlateforme();
