@@ -22,6 +22,23 @@ public static partial class OcrLocal
     private static bool LanguesCompletes() => Directory.Exists(Path.Combine(DossierLangues, "configs")) &&
         new[] { "osd", "eng", "fra", "spa" }.All(l => File.Exists(Path.Combine(DossierLangues, l + ".traineddata")));
 
+    /// <summary>Les langues de Tesseract pour « -l » : celles installées parmi l'espagnol, le français et l'anglais, jointes par « + » ; l'anglais à défaut.</summary>
+    private static async Task<string> Langues()
+    {
+        try
+        {
+            // Asked of the tool itself, so the list matches the data folder Lancer points it at.
+            var (code, sortie) = await Lancer("tesseract", "--list-langs");
+            var presentes = sortie.Split('\n', StringSplitOptions.TrimEntries);
+            var retenues = new[] { "spa", "fra", "eng" }.Where(presentes.Contains).ToList();
+            if (code == 0 && retenues.Count > 0) return string.Join('+', retenues);
+        }
+        catch
+        {
+        }
+        return "eng";
+    }
+
     /// <summary>
     /// Folders are tried in the order of Dossiers, so a copy in the user's ~/.local/bin wins over
     /// Homebrew and /usr/bin.

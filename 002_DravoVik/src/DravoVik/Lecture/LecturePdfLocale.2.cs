@@ -204,6 +204,35 @@ public static partial class LecturePdfLocale
         return d with { Lignes = [new("Detalle del movimiento", 1, total, 0)], TotalHT = total, TotalTTC = total };
     }
 
+    /// <summary>
+    /// Le recibo d'une prime d'assurance (« recibo » et « póliza ») : une seule ligne, au montant de la
+    /// prime, sans TVA — null s'il n'en est pas un
+    /// </summary>
+    static DonneesPdf? ReciboSeguro(List<Rangee> rangees, string tout, DonneesPdf d)
+    {
+        if (!Regex.IsMatch(tout, @"\brecibo\b", IgnoreCase) || !Regex.IsMatch(tout, @"\bp[óo]liza\b", IgnoreCase)) return null;
+        // The premium total is read under its own label, else the invoice total already found stands.
+        var total = Math.Abs(MontantApres(rangees, new Regex(@"prima\s+total|total\s+(?:del\s+)?recibo|importe\s+(?:total\s+)?(?:del\s+)?recibo", IgnoreCase), true));
+        if (total == 0) total = d.TotalTTC;
+        if (total == 0) return null;
+        return d with { Lignes = [new("Recibo de seguro", 1, total, 0)], TotalHT = total, TotalTTC = total };
+    }
+
+    /// <summary>
+    /// L'avis de domiciliation (« Domiciliación de pagos ») : une seule ligne, au montant prélevé — null
+    /// s'il n'en est pas un
+    /// </summary>
+    static DonneesPdf? Domiciliacion(List<Rangee> rangees, string tout, DonneesPdf d)
+    {
+        if (!EstDomiciliation(tout.Split('\n'))) return null;
+        PdfTable table = new() { rangees = rangees };
+        // As for a movement detail, currency words and the minus sign are stripped before parsing.
+        if (FindRowValue("Importe", ref table) is not { } importe
+            || Montant(importe.Replace("euros", "").Replace("€", "").Replace("-", "").Trim()) is not { } m || m == 0) return null;
+        var total = Math.Abs(m);
+        return d with { Lignes = [new("Domiciliación de pagos", 1, total, 0)], TotalHT = total, TotalTTC = total };
+    }
+
     /// <summary>Le mouvement d'un PDF (date, montant signé en euros) — null s'il n'en est pas un.</summary>
     public static (DateTime Date, decimal Montant)? DetailMouvement(IEnumerable<string> textes)
     {

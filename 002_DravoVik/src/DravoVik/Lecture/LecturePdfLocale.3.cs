@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace DravoVik.Lecture
 {
     public static partial class LecturePdfLocale
@@ -136,6 +138,12 @@ namespace DravoVik.Lecture
                 // elle figure sur la pièce, redonne le HT.
                 var tvaIncluse = Math.Round(totalTTC - totalTTC / (1 + tva / 100), 2);
                 if (textes.SelectMany(t => ReMontant().Matches(t)).Any(MatchesVatAmount)) totalHT = Math.Round(totalTTC - tvaIncluse, 2);
+
+                // The amount equal to the TTC total is skipped, because it would otherwise be taken as the
+                // VAT or HT figure; 0.01 absorbs rounding.
+                bool MatchesVatAmount(Match m) =>
+                    Montant(m.Value) is { } v && v != totalTTC
+                    && (Math.Abs(v - tvaIncluse) <= 0.01m || Math.Abs(v - (totalTTC - tvaIncluse)) <= 0.01m);
             }
             var taux_lignes = TauxDesLignes(lignes, rangees, totalHT, totalTTC, housse);
             var moins = taux_lignes.Where(IsSingleUnitTotal).ToList();
@@ -166,6 +174,11 @@ namespace DravoVik.Lecture
                     if (remise != null)
                         taux_lignes = [.. taux_lignes, new LignePdf(remise.Cellules[0].Texte.Trim(' ', '(', ')'), 1, -Math.Abs(Montant(remise.Cellules[^1].Texte)!.Value), taux_lignes[0].TauxTva)];
                 }
+
+                bool IsDiscountRow(Rangee r) =>
+                    r.Cellules.Count >= 2 && ReRemiseTotaux().IsMatch(r.Cellules[0].Texte)
+                    && Montant(r.Cellules[^1].Texte) is { } v
+                    && Math.Abs(Math.Abs(v) - ecartRemise) <= 0.02m;
             }
             decimal ajusterRetenue = 0;
             if (taux_lignes.Count > 0 && totalTTC > 0)
@@ -298,6 +311,53 @@ namespace DravoVik.Lecture
                 Devise(textes),
                 "",
                 ajusterRetenue);
+
+            // Le montant à côté du libellé dans les rangées ; null sans montant.
+            decimal? ReadAmountField(Regex libelle, bool dernier) => MontantApres(rangees, libelle, dernier) is var v && v != 0 ? v : null;
+
+            bool ContainsAmount(decimal v) => v != 0 && montantsLus.Any(m => Math.Abs(m - v) <= 0.01m);
+
+            // A larger amount of the page that the total, taxed at the read rate, gives to the cent.
+            bool IsTotalConsistentRounded(decimal m) => m > totalTTC && Math.Abs(Math.Round(totalTTC * (1 + tva / 100), 2) - m) <= 0.01m;
+
+            bool SumMatchesTotals(List<LignePdf> ls)
+            {
+                if (ls.Count == 0)
+                    return false;
+                // The HT total is tried first with a 0.05 tolerance; the TTC check then adds each
+                // line's own VAT rate.
+                if (totalHT != 0 && Math.Abs(ls.Sum(l => l.Quantite * l.PrixUnitaireHT) - totalHT) <= 0.05m)
+                    return true;
+                return totalTTC != 0
+                    && Math.Abs(ls.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)) - totalTTC) <= 0.05m;
+            }
+
+            bool IsSingleUnitTotal(LignePdf l) =>
+                l.Quantite == 1 && new[] { totalHT, totalTTC }.Any(t =>
+                    t != 0 && (Math.Abs(l.PrixUnitaireHT - t) <= 0.02m
+                        || Math.Abs(l.PrixUnitaireHT * (1 + l.TauxTva / 100) - t) <= 0.02m));
+
+            bool PageHasVatAmount(decimal t)
+            {
+                // The rate is applied to the TTC total, so the share is t/(100+t): at 120.00 and 20 %,
+                // 120 × 20 / 120 = 20.00; a zero amount never counts as found.
+                var montantTva = Math.Round(totalTTC * t / (100 + t), 2);
+                return montantTva != 0 && montantsPage.Contains(montantTva);
+            }
+
+            bool IsRateWithinTolerance(decimal t) =>
+                Math.Abs(totalHT * (1 + t / 100) - totalTTC) <= 0.05m;
+
+            // The second value is what is left of TTC after applying rate t to HT, rounded to cents;
+            // it must be a positive amount below HT that was read on the page to count.
+            (decimal, decimal) ComputeVatPair(decimal t) =>
+                (t, Math.Round(totalTTC - totalHT * (1 + t / 100), 2));
+
+            bool IsPlausibleVatAmount((decimal, decimal) x) =>
+                x.Item2 > 0 && x.Item2 < totalHT && montantsLus.Contains(x.Item2);
+
+            bool IsPlausibleAmount(decimal v) =>
+                v > 0 && (totalTTC == 0 || v <= totalTTC + 0.01m);
         }
     }
 }

@@ -199,7 +199,63 @@ public static partial class LecturePdfLocale
         });
         var numeros = ReColonneNumero().IsMatch(rangees[debut].Cellules[0].Texte.Trim());
         return articles.Select(a => AvecAdresse(a.Ligne!, a.Rang - debut, avant[a.Rang], apres[a.Rang], min - debut, donnees - debut, dessus, numeros)).ToList();
+
+        // La désignation finale d'un article, rangs comptés depuis l'en-tête du tableau : celle d'ArticleTableState.
+        LignePdf AvecAdresse(LignePdf ligne, int rang, List<string> libellesAvant, List<string> libellesApres, int premier, int depuis, bool auDessus, bool avecNumeros) =>
+            new ArticleTableState { rangees = rangees, debut = debut, fin = fin, avant = avant, apres = apres,
+                donnees = debut + depuis, dessus = auDessus, numeros = avecNumeros }.BuildDesignation((debut + rang, ligne));
     }
+
+    /// <summary>Une cellule faite d'un montant (ou d'un pourcentage), symbole monétaire ôté.</summary>
+    private static bool EstMontant(Cellule c) =>
+        Montant(c.Texte.Replace("€", "").Replace("EUR", "").Trim().TrimEnd('%').Trim()) != null;
+
+    /// <summary>Le taux de TVA qu'une cellule porte seul ("21%", "21,00 %"), de 0 à 30 ; null sinon.</summary>
+    private static decimal? Taux(string texte) =>
+        RePourcent().Match(texte.Trim()) is { Success: true } m && m.Value == texte.Trim()
+        && Montant(m.Groups[1].Value) is { } v && v <= 30 ? v : null;
+
+    /// <summary>Une cellule de valeur de colonne plutôt que du texte libre : nombre, montant, pourcentage,
+    /// unité, code court sans espace, ou tiret.</summary>
+    private static bool LibelleCentrable(string texte)
+    {
+        var t = texte.Replace("€", "").Trim().TrimEnd('%').Trim();
+        return t is "" or "-" || Montant(t) != null || ReUnite().IsMatch(t) || (t.Length <= 6 && t.Any(char.IsDigit) && !t.Contains(' '));
+    }
+
+    /// <summary>Nom canonique d'une cellule d'en-tête de tableau ("designation", "quantite", "prix",
+    /// "montant", "reference") ; null pour un autre texte.</summary>
+    private static string? LibelleColonne(string enMinuscules)
+    {
+        // The header word must make up most of the cell, so a sentence that merely holds it is no header.
+        if (ReEnteteTableau().Match(enMinuscules) is not { Success: true } m || enMinuscules.Trim().Length > m.Length + 12
+            || enMinuscules.Contains(':')) return null;
+        return m.Value[..Math.Min(3, m.Value.Length)] switch
+        {
+            "con" or "dés" or "des" or "art" or "lib" => "designation",
+            "can" or "uni" or "uds" or "qua" or "qté" or "qte" => "quantite",
+            "pre" or "pri" => "prix",
+            "imp" or "mon" or "amo" or "tot" => "montant",
+            _ => "reference",
+        };
+    }
+
+    /// <summary>Sans les en-têtes de tableau répétés en haut de chaque page : seule la première rangée
+    /// d'en-tête reste.</summary>
+    private static List<Rangee> SansEntetesRepetes(List<Rangee> rangees)
+    {
+        var debut = ZoneTableau(rangees).Debut;
+        if (debut < 0) return rangees;
+        var cle = NormalizeKey(rangees[debut].Texte);
+        return rangees.Where((r, i) => i <= debut || NormalizeKey(r.Texte) != cle).ToList();
+    }
+
+    /// <summary>Une ligne d'article AliExpress : sa quantité imprimée (1 sinon), au prix unitaire HT tiré du total TTC.</summary>
+    private static LignePdf ArticleAliexpress(string nom, decimal total, int? quantite, decimal tva) =>
+        new AliexpressState { articles = [], tva = tva }.BuildLine((nom, total / (quantite ?? 1), quantite));
+
+    /// <summary>Le montant HT d'un montant TTC au taux donné, à six décimales.</summary>
+    private static decimal ArticleTTC(decimal ttc, decimal tva) => new AliexpressState { tva = tva }.ToExcludingVat(ttc);
 
     /// <summary>Recolle à la rangée précédente, qui porte du texte, une rangée faite seulement de
     /// cellules de montant.</summary>

@@ -327,6 +327,52 @@ public static partial class LecturePdfLocale
                .Select(m => m.Groups[1].Value.Trim(' ', ',', '-'))
                .FirstOrDefault(n => NomValide(n) && !EstNous([n]));
 
+    /// <summary>Une des lignes nous désigne : notre nom, notre numéro fiscal (avec ou sans « ES ») ou l'un
+    /// de nos autres noms (séparés par « ; », « , » ou un retour à la ligne). Une clé vide ne désigne personne.</summary>
+    private static bool EstNous(IEnumerable<string> lignes)
+    {
+        var cles = new[] { Societe.Nom, Societe.NumeroFiscal, "ES" + Societe.NumeroFiscal }
+            .Concat(Societe.AutresNoms.Split([';', ',', '\n'])).Select(NormalizeKey)
+            .Where(k => k is not "" and not "ES").ToList();
+        return cles.Count > 0 && lignes.Any(l => NormalizeKey(l) is var cle && cles.Any(cle.Contains));
+    }
+
+    /// <summary>Le texte nomme-t-il ce tiers ? Son nom, forme juridique ôtée, y figure.</summary>
+    private static bool Nomme(string texte, string nom) =>
+        NormalizeKey(ReFormeJuridique().Replace(nom, "")) is { Length: > 0 } cle && NormalizeKey(texte).Contains(cle);
+
+    /// <summary>Le tiers d'un bloc d'adresse : nom ou société, numéro fiscal, adresse, code postal, ville,
+    /// pays, courriel et téléphone ; "" pour ce qui manque.</summary>
+    private static TiersPdf ParserBloc(List<string> lignes)
+    {
+        // Each line is split into its field label, if any, and the value after it.
+        var champs = lignes.Select(l => ReChamp().Match(l) is { Success: true } m
+            ? new LigneBloc(l, m.Groups[1].Value.ToLowerInvariant(), l[m.Length..].Trim())
+            : new LigneBloc(l, "", l.Trim())).ToList();
+        var lecteur = new BlockLineReader { bloc = lignes, indexCp = -1 };
+        string nif = lecteur.ExtractFirstGroup(ReNif()) is { Length: > 0 } n ? n : lecteur.ExtractFirstGroup(ReNifSeul());
+        string cp = "", ville = "", rue = "";
+        // The first line holding a postal code gives it, with the town or the street beside it.
+        for (int i = 0; i < champs.Count && lecteur.indexCp < 0; i++)
+        {
+            string v = champs[i].Valeur;
+            if (ReCodePostal().Match(v) is { Success: true } a) (cp, ville) = (a.Groups[1].Value, a.Groups[2].Value.Trim());
+            else if (ReCodePostalFin().Match(v) is { Success: true } b) (rue, cp) = (b.Groups[1].Value.Trim(' ', ','), b.Groups[2].Value);
+            else if (ReCodePostalMilieu().Match(v) is { Success: true } c) (rue, cp, ville) = (c.Groups[1].Value.Trim(), c.Groups[2].Value, c.Groups[3].Value.Trim());
+            else continue;
+            lecteur.indexCp = i;
+        }
+        // The name is the line under a name label, else the first line that is neither contact nor postal code.
+        lecteur.nomLigne = champs.FirstOrDefault(l => ReChampNom().IsMatch(l.Champ))
+            ?? champs.Where((l, i) => i != lecteur.indexCp && !IsContactLine(l)).FirstOrDefault()!;
+        string nom = lecteur.nomLigne?.Valeur ?? "";
+        string adresse = string.Join(", ", champs.Select((l, i) => (l, i)).Where(lecteur.IsAddressLine)
+            .Select(x => x.l.Valeur).Append(rue).Where(t => t != ""));
+        return new TiersPdf(ReSociete().IsMatch(nom) ? "" : NomPropre(nom), ReSociete().IsMatch(nom) ? nom : "", nif, adresse, cp, ville,
+            champs.FirstOrDefault(l => RePays().IsMatch(l.Valeur))?.Valeur ?? "",
+            lecteur.ExtractFirstGroup(ReEmail()), lecteur.ExtractFirstGroup(ReTelephone()));
+    }
+
     private static bool EstLibelleBloc(string t) =>
         ReLibelleEmetteur().IsMatch(t) || ReLibelleClient().IsMatch(t);
 

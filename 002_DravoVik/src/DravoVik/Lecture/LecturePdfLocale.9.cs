@@ -147,7 +147,7 @@ public static partial class LecturePdfLocale
 
     // "4 enero 2024", "viernes 08 de mayo" : libellé de jour facultatif puis
     // date français/espagnol.
-    [GeneratedRegex(@"^\W*(?:[a-zé]+,?\s+)?(\d{1,2})\s+([a-zéû]{3,10})\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    [GeneratedRegex(@"^\W*(?:[a-zé]+,?\s+)?(\d{1,2})\s+(?:de\s+)?([a-zéû]{3,10})\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
     private static partial Regex ReJourMois();
 
     /// <summary>
@@ -168,6 +168,89 @@ public static partial class LecturePdfLocale
     // date complète comme "??/02/2024".
     [GeneratedRegex(@"\b(?:fecha|date)\s*:?\s*(20\d{2})\b(?![/.\-]\d)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
     private static partial Regex ReAnneeSeule();
+
+    // "15/03/2024", "15-03-24", "15.03.2024" : jour, mois, année.
+    [GeneratedRegex(@"(?<!\d)(\d{1,2})[/.\-](\d{1,2})[/.\-](\d{4}|\d{2})(?!\d)")]
+    private static partial Regex ReDateChiffres();
+
+    // "2024-03-15" : date ISO.
+    [GeneratedRegex(@"(?<!\d)(20\d{2}|19\d{2})-(\d{2})-(\d{2})(?!\d)")]
+    private static partial Regex ReDateIso();
+
+    // Date suivie d'une heure, telle que l'en-tête d'impression d'un navigateur ("15/03/2024, 10:42").
+    [GeneratedRegex(@"\b\d{1,2}/\d{1,2}/\d{2,4},?\s+\d{1,2}:\d{2}\b")]
+    private static partial Regex ReDateHeure();
+
+    // En-tête ou pied d'impression d'un navigateur : une adresse web, ou un compteur de pages "1/2" en fin de ligne.
+    [GeneratedRegex(@"https?://|about:blank|(?:^|\s)\d{1,3}/\d{1,3}\s*$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
+    private static partial Regex ReImpressionWeb();
+
+    /// <summary>Débuts des noms de mois en espagnol, français et anglais ("juin" et "juil" avant "jun" et "jul").</summary>
+    private static readonly (string Debut, int Mois)[] DebutsMois =
+    [
+        ("ene", 1), ("jan", 1), ("feb", 2), ("fév", 2), ("fev", 2), ("mar", 3), ("abr", 4), ("avr", 4), ("apr", 4),
+        ("may", 5), ("mai", 5), ("juin", 6), ("juil", 7), ("jun", 6), ("jul", 7), ("ago", 8), ("aoû", 8), ("aou", 8),
+        ("aug", 8), ("sep", 9), ("set", 9), ("oct", 10), ("nov", 11), ("dic", 12), ("déc", 12), ("dec", 12),
+    ];
+
+    private static int MoisNomme(string mot) =>
+        DebutsMois.FirstOrDefault(d => mot.ToLowerInvariant().StartsWith(d.Debut)).Mois;
+
+    /// <summary>La date ISO "aaaa-mm-jj", ou null si elle n'existe pas ; une année sur deux chiffres est de ce siècle.</summary>
+    private static string? Iso(int annee, int mois, int jour)
+    {
+        if (annee < 100) annee += 2000;
+        return mois is >= 1 and <= 12 && annee is >= 1900 and <= 2100 && jour >= 1 && jour <= DateTime.DaysInMonth(annee, mois)
+            ? $"{annee:D4}-{mois:D2}-{jour:D2}" : null;
+    }
+
+    /// <summary>La première date valide du texte, en chiffres ou en lettres, en ISO "aaaa-mm-jj" ; null sans date.</summary>
+    private static string? PremiereDate(string texte)
+    {
+        static int N(Match m, int g) => int.Parse(m.Groups[g].Value);
+        return ReDateChiffres().Matches(texte).Select(m => (m.Index, Date: Iso(N(m, 3), N(m, 2), N(m, 1))))
+            .Concat(ReDateIso().Matches(texte).Select(m => (m.Index, Date: Iso(N(m, 1), N(m, 2), N(m, 3)))))
+            .Concat(ReDateLettres().Matches(texte).Select(m => (m.Index, Date: Iso(N(m, 3), MoisNomme(m.Groups[2].Value), N(m, 1)))))
+            .Concat(ReDateAnglaise().Matches(texte).Select(m => (m.Index, Date: Iso(N(m, 3), MoisNomme(m.Groups[1].Value), N(m, 2)))))
+            .Where(d => d.Date != null).OrderBy(d => d.Index).Select(d => d.Date).FirstOrDefault();
+    }
+
+    /// <summary>La première date qui suit le libellé sur sa ligne, sinon sur l'une des deux lignes suivantes.</summary>
+    private static string? DateApres(List<string> textes, Regex libelle)
+    {
+        for (int i = 0; i < textes.Count; i++)
+            if (libelle.Match(textes[i]) is { Success: true } m
+                && (PremiereDate(textes[i][(m.Index + m.Length)..]) ?? textes.Skip(i + 1).Take(2).Select(PremiereDate).FirstOrDefault(d => d != null)) is { } date)
+                return date;
+        return null;
+    }
+
+    /// <summary>Une date écrite sans année ("viernes 08 de mayo"), l'année venant d'une ligne "Fecha: 2024".</summary>
+    private static string? DateSansAnnee(List<string> textes)
+    {
+        var annee = textes.Select(t => ReAnneeSeule().Match(t)).FirstOrDefault(m => m.Success);
+        if (annee is null) return null;
+        return textes.Select(t => ReJourMois().Match(t)).Where(m => m.Success)
+            .Select(m => Iso(int.Parse(annee.Groups[1].Value), MoisNomme(m.Groups[2].Value), int.Parse(m.Groups[1].Value)))
+            .FirstOrDefault(d => d != null);
+    }
+
+    /// <summary>Sur une ligne de libellé de date, une date dont l'OCR a mal lu les barres ("01l022024").</summary>
+    private static string? DateOcrLibelle(string texte)
+    {
+        if (ReLibelleDate().Match(texte) is not { Success: true } l
+            || ReChiffresDate().Match(texte[(l.Index + l.Length)..]) is not { Success: true } m) return null;
+        string[] p = m.Groups[1].Value.Split(['/', 'l', 'I', '|', '¡'], StringSplitOptions.RemoveEmptyEntries);
+        // Without any separator left, the four digits are the day then the month.
+        if (p.Length == 1 && p[0].Length == 4) p = [p[0][..2], p[0][2..]];
+        return p.Length == 2 && int.TryParse(p[0], out int jour) && int.TryParse(p[1], out int mois)
+            ? Iso(int.Parse(m.Groups[2].Value), mois, jour) : null;
+    }
+
+    /// <summary>Une date jour-mois-année dont l'OCR a mal lu les barres ("15l03l2024").</summary>
+    private static string? DateOcr(string texte) =>
+        ReDateOcr().Matches(texte).Select(m => Iso(int.Parse(m.Groups[3].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[1].Value)))
+            .FirstOrDefault(d => d != null);
 
     /// <summary>
     /// The label is consumed with its optional colon so the rest of the line can be read as the
@@ -221,6 +304,31 @@ public static partial class LecturePdfLocale
     private static string? FindRowValue(string libelle, ref PdfTable a) =>
         a.rangees.Where(r => r.Cellules.Count >= 2 && r.Cellules[0].Texte.StartsWith(libelle, StringComparison.OrdinalIgnoreCase))
                  .Select(r => r.Cellules[1].Texte).FirstOrDefault();
+
+    /// <summary>
+    /// La valeur d'un libellé, cellule par cellule : la suite de la cellule du libellé, puis les cellules
+    /// qui la suivent dans la rangée, puis celles placées sous elle dans les deux rangées suivantes ; la
+    /// première que <paramref name="choix"/> accepte (il rend null pour refuser). Avec
+    /// <paramref name="entete"/>, seul l'en-tête du document est lu, avant le tableau des articles.
+    /// </summary>
+    private static string? Valeur(List<Rangee> rangees, Regex libelle, Func<string, string?> choix, bool entete = false)
+    {
+        int fin = entete && ZoneTableau(rangees).Debut is var debut && debut >= 0 ? debut : rangees.Count;
+        for (int i = 0; i < fin; i++)
+            for (int k = 0; k < rangees[i].Cellules.Count; k++)
+            {
+                Cellule c = rangees[i].Cellules[k];
+                if (libelle.Match(c.Texte) is not { Success: true } m) continue;
+                // A cell lies under the label when their spans overlap, with 10 units of slack.
+                bool sous(Cellule x) => x.X < Math.Max(c.Fin, c.X) + 10 && Math.Max(x.Fin, x.X) > c.X - 10;
+                IEnumerable<string> candidats = rangees[i].Cellules.Skip(k + 1).Select(x => x.Texte)
+                    .Concat(rangees.Skip(i + 1).Take(2).SelectMany(r => r.Cellules).Where(sous).Select(x => x.Texte))
+                    .Prepend(c.Texte[(m.Index + m.Length)..]);
+                if (candidats.Select(t => t.Trim(' ', ':')).Where(t => t != "").Select(choix).FirstOrDefault(v => v != null) is { } valeur)
+                    return valeur;
+            }
+        return null;
+    }
 
     // Valeur immédiatement à la droite d'une étiquette, en accolée ("TOTAL
     // 667,46 USD") ou sur l'une des deux lignes suivantes ; null si absente.

@@ -221,6 +221,53 @@ public static partial class LecturePdfLocale
         }
         return 0;
     }
+    /// <summary>Le premier montant non nul qui suit le libellé sur une ligne de texte ; 0 s'il n'y en a pas.</summary>
+    private static decimal MontantApres(string texte, Regex libelle) => MontantApres([new Rangee([new Cellule(texte, 0)])], libelle, false);
+
+    /// <summary>Le montant d'une rangée « TOTAL … » dont le libellé et le montant sont dans deux cellules ; 0 sans montant.</summary>
+    private static decimal MontantDuTotal(Rangee r) => MontantApres([r], ReTotal(), true);
+
+    /// <summary>
+    /// Un montant, en virgule ou en point décimal, avec ou sans séparateur de milliers (point, virgule ou
+    /// espace par groupes de trois) ; null si le texte n'est pas un nombre.
+    /// </summary>
+    private static decimal? Montant(string texte)
+    {
+        Match m = ReNombre().Match(texte);
+        if (!m.Success) return null;
+        string chiffres = m.Groups[2].Value, entier = chiffres, decimales = "";
+        // The last separator is the decimal mark when it appears once and is not followed by exactly
+        // three digits: "12,50", "1234.56", "1.234,56". Three digits are ambiguous: "1.234" is a
+        // thousand unless the document writes its decimals with a point (pointDecimal), and the
+        // other mark standing before it ("1.234,567") makes it decimal anyway.
+        int k = chiffres.LastIndexOfAny(['.', ',']);
+        if (k >= 0 && chiffres.Count(c => c == chiffres[k]) == 1
+            && (chiffres.Length - k - 1 != 3 || chiffres[k] == (pointDecimal ? '.' : ',') || chiffres.IndexOf(chiffres[k] == '.' ? ',' : '.') >= 0))
+            (entier, decimales) = (chiffres[..k], chiffres[(k + 1)..]);
+        // What is left is digits, in groups of three behind a single kind of thousands separator:
+        // "2 3 4" is not a number.
+        string[] groupes = entier.Split('.', ',', ' ');
+        if (!decimales.All(char.IsDigit) || entier.Where(c => !char.IsDigit(c)).Distinct().Count() > 1
+            || groupes.Length > 1 && (groupes[0].Length is 0 or > 3 || groupes.Skip(1).Any(g => g.Length != 3)))
+            return null;
+        decimal v = decimal.Parse(string.Concat(groupes) + (decimales == "" ? "" : "." + decimales), CultureInfo.InvariantCulture);
+        return m.Groups[1].Value == "-" ? -v : v;
+    }
+    [GeneratedRegex(@"^\s*(-?)\s*(\d[\d., ]*\d|\d)\s*(?:€|EUR)?\s*$")]
+    private static partial Regex ReNombre();
+    /// <summary>
+    /// Montants dans un texte libre : signe facultatif, milliers par groupes de trois, décimales
+    /// facultatives ; jamais pris au milieu d'une suite de chiffres.
+    /// </summary>
+    [GeneratedRegex(@"(?<![\d.,])-?(?:\d{1,3}(?:[., ]\d{3})+|\d+)(?:[.,]\d{1,2})?(?!\d)")]
+    private static partial Regex ReMontant();
+    /// <summary>Un pourcentage ; le groupe 1 est le nombre qui précède « % ».</summary>
+    [GeneratedRegex(@"(\d{1,3}(?:[.,]\d{1,2})?)\s*%")]
+    private static partial Regex RePourcent();
+    [GeneratedRegex(@"\d\.\d{2}(?!\d)")]
+    private static partial Regex ReDecimalePoint();
+    [GeneratedRegex(@"\d,\d{2}(?!\d)")]
+    private static partial Regex ReDecimaleVirgule();
     [GeneratedRegex(@"total\s+devengado|total\s+devengos|salario\s+bruto|total\s+bruto|\bbrut\b", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]
     private static partial Regex ReBrut();
     [GeneratedRegex(@"^\s*devengos\s*$", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant)]

@@ -1,0 +1,27 @@
+using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Writer;
+
+namespace DravoVik.Tests.Lecture;
+
+/// <summary>Écrit un PDF d'une page : une rangée par chaîne, de haut en bas ; les cellules séparées par « | »
+/// sont posées aux colonnes 50, 250, 350 et 450.</summary>
+internal static class Pdf
+{
+    static readonly double[] Colonnes = [50, 250, 350, 450];
+
+    public static byte[] Ecrire(params string[] rangees)
+    {
+        var builder = new PdfDocumentBuilder();
+        // DejaVu (Debian fonts-dejavu-core) keeps the accents that the standard 14 fonts lose.
+        var police = builder.AddTrueTypeFont(File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf"));
+        var page = builder.AddPage(PageSize.A4);
+        for (int i = 0; i < rangees.Length; i++)
+        {
+            string[] cellules = rangees[i].Split('|', StringSplitOptions.TrimEntries);
+            for (int k = 0; k < cellules.Length; k++)
+                if (cellules[k] != "") page.AddText(cellules[k], 10, new PdfPoint(Colonnes[k], 780 - 16 * i), police);
+        }
+        return builder.Build();
+    }
+}
