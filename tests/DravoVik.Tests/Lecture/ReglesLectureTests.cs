@@ -39,6 +39,18 @@ public class ReglesLectureTests
         Assert.Equal(attendu, LecturePdfLocale.Analyser(Rangees([.. lignes, "Total | 10,00"])).Date);
 
     [Theory]
+    [InlineData("Detalle del movimiento", "Detalle del movimiento", "Importe | -45,30 euros", "Fecha | 15/03/2024")]
+    [InlineData("Domiciliación de pagos", "Domiciliación de pagos", "Importe | 45,30 €", "Emisor | Seguros del Sol")]
+    [InlineData("Recibo de seguro", "Recibo de seguro del hogar", "Póliza | 12-345678", "Prima total | 45,30")]
+    public void PiecesBancaires_DonnentUneSeuleLigneAuMontant(string designation, params string[] lignes)
+    {
+        var d = LecturePdfLocale.Analyser(Rangees(lignes));
+
+        Assert.Equal(new LignePdf(designation, 1, 45.30m, 0), Assert.Single(d.Lignes));
+        Assert.Equal((45.30m, 45.30m), (d.TotalHT, d.TotalTTC));
+    }
+
+    [Theory]
     [InlineData("Telvavel Invest, S.L.", "", "")]
     [InlineData("", "", "Dravo Consulting; Telvavel Invest")]
     public void Tiers_EstLeBlocQuiNeNousDesignePas(string nom, string numeroFiscal, string autresNoms)
