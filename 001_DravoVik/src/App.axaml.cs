@@ -35,7 +35,7 @@ public class App : Application
             var api = new ApiHttp();
             vm = new ConnexionViewModel(api);
             var fenetre = new FenetrePrincipale { DataContext = vm };
-            PositionsFenetres.Suivre(fenetre, "Principale", demarrerMaximisee: false);
+            PositionsFenetres.Suivre(fenetre, "Principale", retenirEtat: false);
             fenetre.Closed += (_, _) =>
             {
                 // The view model is closed before shutdown so its cleanup runs while the app is

@@ -99,7 +99,7 @@ public sealed class ApiHttp : IApi
         SessionAvecUtilisateur ? $"{s.UtilisateurId}|{s.Jeton}" : s.Jeton;
 
     /// <summary>Code machine → phrase localisée (table unique, ressources plat-code).</summary>
-    public static string Message(HttpStatusCode statut, string? code) =>
+    public static string Message(HttpStatusCode statut, string? code = null) =>
         (code is not null
             ? T.ResourceManager.GetString("Err_" + code, System.Globalization.CultureInfo.CurrentUICulture)
             : null)
@@ -244,7 +244,7 @@ public sealed class ApiHttp : IApi
         using MultipartFormDataContent form = new()
         {
             { new StreamContent(flux), "fichier", Path.GetFileName(chemin) },
-            { new StringContent(sens == Sens.depense ? "depense" : "recette"), "sens" },
+            { new StringContent(sens == Sens.Depense ? "depense" : "recette"), "sens" },
         };
         if (compte is { } c)
         {

@@ -197,7 +197,7 @@ public sealed class Demo : IApi
         // un scénario d'exemple : une dépense ponctuelle pour les vacances d'été
         var hyp = new List<HypotheseDto>
         {
-            new(libVacances, -1500m, DansLAnnee(aujourdhui, 8, 1)),
+            new(libVacances, -1500m, DansLAnnee(aujourdhui, 8, 1), null, null),
         };
         scenarios.Add(new ScenarioDto(new Guid("66666666-6666-6666-6666-666666666661"), libVac, hyp, 1));
 
@@ -395,7 +395,7 @@ public sealed class Demo : IApi
         var situation = new DravoVik.Previsionnel.Situation(
             comptes.Select(c => soldes.TryGetValue(c.Id, out var s)
                 ? new DravoVik.Previsionnel.CompteConnu(c.Id, c.Nom, s.solde, s.date)
-                : new DravoVik.Previsionnel.CompteConnu(c.Id, c.Nom)).ToArray(),
+                : new DravoVik.Previsionnel.CompteConnu(c.Id, c.Nom, null, null)).ToArray(),
             Array.Empty<DravoVik.Previsionnel.LigneSoldee>(),
             mouvements.Select(m => new DravoVik.Previsionnel.MouvementPasse(
                 m.CompteId, m.Date, m.Libelle, m.Montant)).ToArray(),

@@ -16,13 +16,13 @@ public interface IApi
     /// <summary>
     /// The account filter is optional, so the same call serves one account or none in particular.
     /// </summary>
-    Task<IReadOnlyList<MouvementDto>> Mouvements(int annee, int mois, Guid? compte);
+    Task<IReadOnlyList<MouvementDto>> Mouvements(int annee, int mois, Guid? compte = null);
 
     /// <summary>
     /// Takes a local file path rather than bytes, with an optional account and a direction.
     /// </summary>
-    Task<DocumentDto> Deposer(string chemin, Sens sens, Guid? compte);
-    Task<IReadOnlyList<DocumentDto>> Documents(string etat);
+    Task<DocumentDto> Deposer(string chemin, Sens sens, Guid? compte = null);
+    Task<IReadOnlyList<DocumentDto>> Documents(string? etat = null);
     Task<DocumentDetailDto> Document(Guid id);
     Task<DocumentDetailDto> Corriger(DocumentDetailDto d);
     Task Rapprocher(Guid document, Rapprocher r);

@@ -15,7 +15,7 @@ namespace DravoVik.Services;
 // qu'elle s'installe quand Caselia s'arrête.
 public static partial class MiseAJour
 {
-    private const string Site = "https://telvavel.example/Caselia/";
+    private static readonly string Site = Environment.GetEnvironmentVariable("DRAVOVIK_SITE") ?? "https://telvavel.example/Caselia/";
 
     // intervalle entre deux recherches en tâche de fond.
     public const int MinutesEntreRecherches = 30;
@@ -81,6 +81,48 @@ public static partial class MiseAJour
             Noter($"erreur : {ex}");
             if (!silencieux) { await Fenetres.Informer(Langues.F(T.MAJ_Echec, ex.Message)); }
         }
+    }
+
+    // Lit la liste des versions du site ; une version à proposer montre ses nouveautés, et
+    // elle est téléchargée si on l'accepte.
+    private static async Task VerifierEtProposer(bool silencieux)
+    {
+        var (liste, _, _) = Ici(Actuelle);
+        string texte;
+        try
+        {
+            using var delai = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+            texte = await Http.GetStringAsync($"{Site}{liste}", delai.Token);
+        }
+        catch (Exception ex) when (ex is HttpRequestException or OperationCanceledException)
+        {
+            Noter("site injoignable : " + ex.Message);
+            if (!silencieux) { await Fenetres.Informer(T.MAJ_SiteInjoignable); }
+            return;
+        }
+
+        Version? derniere = Derniere(texte);
+        // en silence, une version déjà proposée ne l'est pas une seconde fois.
+        if (!AProposer(derniere, Actuelle, dejaProposee, silencieux) || derniere == null)
+        {
+            Noter($"rien à proposer : {derniere?.ToString() ?? "aucune version"} en ligne, {Actuelle} installée");
+            if (!silencieux) { await Fenetres.Informer(T.MAJ_ADejour); }
+            return;
+        }
+
+        dejaProposee = derniere;
+        Annoncer(derniere);
+        Noter($"version {derniere} proposée");
+        var notes = Nouveautes.Lire(await NouveautesEnLigne(), Actuelle, derniere, Langue);
+        if (await Fenetres.MontrerNouveautes(new(
+            Langues.F(T.MAJ_NouvelleTitre, derniere),
+            OperatingSystem.IsWindows() ? T.MAJ_NouvelleSousTitreWindows : T.MAJ_NouvelleSousTitre,
+            notes,
+            T.MAJ_Mettre, true)))
+        {
+            await Telecharger(derniere);
+        }
+        else { Noter($"version {derniere} remise à plus tard"); }
     }
 
     // journal de la mise à jour ; les erreurs d'écriture sont ignorées.

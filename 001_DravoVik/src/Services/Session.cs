@@ -7,4 +7,4 @@ namespace DravoVik.Services;
 /// <summary>
 /// Détenteur du jeton de connexion.
 /// </summary>
-public sealed record Session(string Jeton, Guid? UtilisateurId);
+public sealed record Session(string Jeton, Guid? UtilisateurId = null);

@@ -5,6 +5,9 @@ using DravoVik.Services;
 
 namespace DravoVik.ViewModels;
 
+/// <summary>Un des derniers mouvements du mois, déjà formaté.</summary>
+public sealed record LigneMouvement(string DateComptable, string Libelle, string MontantFormate, bool EstDepense);
+
 /// <summary>
 /// Le mois en cours, les derniers mouvements, et le point bas à venir.
 /// </summary>
@@ -87,7 +90,7 @@ public sealed partial class AccueilViewModel : ViewModelBase
             Derniers.Add(new LigneMouvement(Langues.Date(m.Date), m.Libelle,
                 Langues.Montant(m.Montant), m.Montant < 0m));
         if (avecPointBas)
-            try { pointBas = (await api.Previsionnel()).PointBas; }
+            try { pointBas = (await api.Previsionnel([])).PointBas; }
             catch (ApiException e) when (e is not ApiSessionException) { pointBas = null; }
         // Raising PropertyChanged with an empty name tells bindings that every property changed,
         // so all computed totals, counts and point-bas texts refresh at once after one load.

@@ -47,6 +47,8 @@ public sealed partial class DocumentFicheViewModel : ViewModelBase
 
     public int Version => doc?.Version ?? 0;
     public string NomFichier => doc?.NomFichier ?? "";
+    /// <summary>Un mouvement est lié au document.</summary>
+    public bool Rapproche => doc?.MouvementId is not null;
 
     /// <summary>
     /// Once a movement is linked, the empty-candidates state is never shown.
@@ -179,7 +181,7 @@ public sealed partial class DocumentFicheViewModel : ViewModelBase
         // Candidates are offered only for an unlinked document with a known total.
         if (doc.MouvementId is not null || doc.Total is not { } total) return;
         // Movements carry a sign, so an outgoing document of 120.00 is matched against -120.00.
-        var attendu = doc.Sens == Sens.Sortie ? -total : total;
+        var attendu = doc.Sens == Sens.Depense ? -total : total;
 
         // This keeps only movements not yet linked to any document, with exactly the expected
         // amount, dated within 7 days either side.

@@ -12,7 +12,7 @@ using DravoVik.Services;
 namespace DravoVik.ViewModels;
 
 /// <summary>Un chip de filtre : la clé d'état (null pour tout), son texte, et s'il est celui du filtre.</summary>
-public sealed record Pastille(string? Cle, string Texte, bool Actif);
+public sealed record Pastille(string? Cle, string Libelle, bool EstActive);
 
 /// <summary>
 /// Les documents reçus : ceux que l'utilisateur a envoyés lui-même (pour qu'ils soient relus) et

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using T = Caselia.Resources.Textes;
 
 namespace DravoVik.ViewModels;
 

@@ -1,5 +1,4 @@
 using DravoVik.Previsionnel;
-using DravoVik.Resources;
 using DravoVik.Services;
 
 namespace DravoVik.ViewModels;

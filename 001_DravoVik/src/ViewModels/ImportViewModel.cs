@@ -3,7 +3,6 @@ using Avalonia.Threading;
 using DravoVik.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using T = Caselia.Resources.Textes;
 
 namespace DravoVik.ViewModels;
 

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DravoVik.Services;
-using T = Caselia.Resources.Textes;
 
 namespace DravoVik.ViewModels;
 

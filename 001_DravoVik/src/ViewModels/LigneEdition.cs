@@ -64,6 +64,8 @@ public sealed partial class LigneEdition : ObservableObject
         ? 0
         : Math.Round((Lire(QuantiteTxt) ?? 0) * (Lire(PrixTxt) ?? 0), 2);
     public string MontantTxt => Langues.Montant(Montant);
+    /// <summary>Les nombres de la ligne se lisent tous : quantité, prix HT et TVA.</summary>
+    public bool Valide => Lire(QuantiteTxt) is not null && PrixHT is not null && Lire(TvaTxt) is not null;
 
     // Réédite, avec son prix TTC et sa TVA, une ligne qu'on avait récupérée.
     public static LigneEdition De(LigneDto l)

@@ -1,4 +1,3 @@
-using DravoVik.Algo;
 
 namespace DravoVik.ViewModels;
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using T = Caselia.Resources.Textes;
 
 namespace DravoVik.ViewModels;
 

@@ -41,5 +41,5 @@ public sealed record LignePrevue(SortePrevue Sorte, string Nom, decimal[] Montan
 
 	/// <summary>Les soldes et le total : ce sont eux qui ouvrent le mois et le
 	/// cloturent, pas des operations du mois. Ce qu'il y a entre fait le mois.</summary>
-	public bool Solde => Sorte is SortePrevue.Solde or SortePrevue.SoldeFin or SortePrevue.Total;
+	public bool Solde => Sorte is SortePrevue.SoldeDebut or SortePrevue.SoldeFin or SortePrevue.SoldeFinSansSimulation;
 }

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using Avalonia.Controls;
-using DravoVik.Models;
 using DravoVik.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -164,7 +163,7 @@ public sealed partial class PrevisionnelViewModel : ViewModelBase
     }
 
     private static LignePrevueDetail Ligne(MouvementPrevuDto m)
-        => new(Langues.Date(m.Date), m.Genre == GenrePrevu.Depenses || string.IsNullOrEmpty(m.Libelle) ? T.Prev_LigneDepenses : m.Libelle, Langues.Montant(m.Montant), m.Montant < 0);
+        => new(Langues.Date(m.Date), m.Genre == GenrePrevu.DepensesCourantes || string.IsNullOrEmpty(m.Libelle) ? T.Prev_LigneDepenses : m.Libelle, Langues.Montant(m.Montant), m.Montant < 0);
 
     /// <summary>Ouvre le détail d'une ligne du tableau (et de sa colonne, s'il y en a une).</summary>
     public void Choisir(LignePrevue l, int? colonne) => Detailler(l.Sorte, colonne);
@@ -181,12 +180,12 @@ public sealed partial class PrevisionnelViewModel : ViewModelBase
         bool Colonne(int? col, DateOnly d) => col switch { null => true, 0 => d < mois1, int c => d.Year == prev.Mois[c].Annee && d.Month == prev.Mois[c].Mois };
         bool Sorte(GenrePrevu g) => sorte switch
         {
-            SortePrevue.Recettes => g == GenrePrevu.Recettes,
-            SortePrevue.Echeances => g == GenrePrevu.Echeances,
-            SortePrevue.DepensesCourantes => g == GenrePrevu.Depenses,
-            SortePrevue.Hypotheses => g == GenrePrevu.Hypotheses,
+            SortePrevue.Recettes => g == GenrePrevu.Recette,
+            SortePrevue.Echeances => g == GenrePrevu.Echeance,
+            SortePrevue.DepensesCourantes => g == GenrePrevu.DepensesCourantes,
+            SortePrevue.Hypotheses => g == GenrePrevu.Hypothese,
             //  La colonne réelle n'a pas de mouvements à elle : les hypothèses n'y figurent pas.
-            SortePrevue.SoldeFinSansSimulation => g != GenrePrevu.Hypotheses,
+            SortePrevue.SoldeFinSansSimulation => g != GenrePrevu.Hypothese,
             _ => true,
         };
 

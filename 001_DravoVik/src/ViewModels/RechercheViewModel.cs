@@ -66,7 +66,7 @@ public sealed partial class RechercheViewModel : ViewModelBase
     /// when no server call is made.
     /// </summary>
     public string Resume => Texte.Trim().Length >= Minimum
-        ? (Trouves.Count != 0 ? T.Recherche_Resume.F(Trouves.Count) : T.Recherche_Aucun)
+        ? (Trouves.Count != 0 ? Langues.F(T.Recherche_Resume, Trouves.Count) : T.Recherche_Aucun)
         : T.Recherche_Taper;
 
     /// <summary>Lance une recherche sur ce qui est dans la zone de saisie ; seul le résultat de la dernière

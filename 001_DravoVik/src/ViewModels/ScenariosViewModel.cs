@@ -124,7 +124,7 @@ public sealed partial class ScenariosViewModel : ViewModelBase
     {
         // The empty Guid is sent for a new scenario; the id returned by the call is used to select
         // it after the reread.
-        var s = await api.CreerScenario(new ScenarioDto(System.Guid.Empty, T.Sce_Nouveau, []));
+        var s = await api.CreerScenario(new ScenarioDto(System.Guid.Empty, T.Sce_Nouveau, [], 0));
         await Relire(s.Id);
     });
 

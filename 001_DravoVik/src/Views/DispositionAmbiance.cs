@@ -1,3 +1,4 @@
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
 using DravoVik.ViewModels;
@@ -12,4 +13,17 @@ public enum DispositionAmbiance
     /// </summary>
     Connexion,
     Shell,
+}
+
+/// <summary>Le fond de la fenêtre, derrière les cartes : sa disposition suit l'écran montré,
+/// et une version de développement le dit.</summary>
+public sealed class Ambiance : Control
+{
+    public static readonly StyledProperty<DispositionAmbiance> DispositionProperty =
+        AvaloniaProperty.Register<Ambiance, DispositionAmbiance>(nameof(Disposition));
+    public static readonly StyledProperty<bool> DevProperty =
+        AvaloniaProperty.Register<Ambiance, bool>(nameof(Dev));
+
+    public DispositionAmbiance Disposition { get => GetValue(DispositionProperty); set => SetValue(DispositionProperty, value); }
+    public bool Dev { get => GetValue(DevProperty); set => SetValue(DevProperty, value); }
 }

@@ -1,6 +1,5 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
-using DravoVik.Utilitaires;
 using DravoVik.ViewModels;
 
 namespace DravoVik.Views;
