@@ -9,7 +9,8 @@ namespace DravoVik.Views;
 /// <summary>
 /// Une liste (<see cref="Contenu"/>) et, à sa droite tant que <see cref="EstOuvert"/>, le volet
 /// de la ligne choisie : son entête, un bouton qui le ferme et son détail. Une séparation
-/// « partage » règle la largeur des deux parts.
+/// « partage » règle la largeur des deux parts ; les colonnes « secondaire » de la liste
+/// s'effacent tant que le volet est ouvert.
 /// </summary>
 public sealed class VoletDetail : Grid
 {
@@ -42,7 +43,7 @@ public sealed class VoletDetail : Grid
     private readonly GridSplitter partage = new() { Width = 6, ResizeDirection = GridResizeDirection.Columns };
     private readonly Border volet = new() { Padding = new Thickness(16) };
     // La largeur du volet, gardée quand il se ferme pour qu'il rouvre à la même.
-    private GridLength largeur = new(360);
+    private GridLength largeur = new(320);
 
     public VoletDetail()
     {
@@ -69,7 +70,7 @@ public sealed class VoletDetail : Grid
     protected override void OnPropertyChanged(AvaloniaPropertyChangedEventArgs e)
     {
         base.OnPropertyChanged(e);
-        if (e.Property == ContenuProperty) contenu.Content = Contenu;
+        if (e.Property == ContenuProperty) { contenu.Content = Contenu; Ouvrir(EstOuvert); }
         else if (e.Property == EnteteDetailProperty) entete.Content = EnteteDetail;
         else if (e.Property == DetailProperty) detail.Content = Detail;
         else if (e.Property == FermerCommandProperty) fermer.Command = FermerCommand;
@@ -86,5 +87,7 @@ public sealed class VoletDetail : Grid
         if (!ouvert && ColumnDefinitions[2].Width.Value > 0) largeur = ColumnDefinitions[2].Width;
         ColumnDefinitions[2].Width = ouvert ? largeur : new GridLength(0);
         partage.IsVisible = volet.IsVisible = ouvert;
+        if (Contenu is DataGrid grille)
+            foreach (var colonne in grille.Columns.Where(c => c.Tag is "secondaire")) colonne.IsVisible = !ouvert;
     }
 }
