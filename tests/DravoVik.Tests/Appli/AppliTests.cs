@@ -1,0 +1,264 @@
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Logging;
+using Avalonia.Threading;
+using Avalonia.VisualTree;
+using DravoVik.Services;
+using DravoVik.ViewModels;
+using DravoVik.Views;
+using Xunit;
+
+[assembly: AvaloniaTestApplication(typeof(DravoVik.Tests.Appli.AppliSansEcran))]
+
+namespace DravoVik.Tests.Appli;
+
+/// <summary>L'application du programme (App.axaml, ses thèmes et ses ressources), sans écran.</summary>
+public static class AppliSansEcran
+{
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}
+
+/// <summary>Les erreurs de liaison qu'Avalonia journalise au lieu de les lever ; un chemin qui
+/// passe par une sélection encore vide n'en est pas une.</summary>
+sealed class ErreursDeLiaison : ILogSink
+{
+    public List<string> Erreurs { get; } = [];
+    public bool IsEnabled(LogEventLevel level, string area) => level >= LogEventLevel.Warning && area == LogArea.Binding;
+    public void Log(LogEventLevel level, string area, object? source, string messageTemplate) => Erreurs.Add(messageTemplate);
+    public void Log(LogEventLevel level, string area, object? source, string messageTemplate, params object?[] propertyValues)
+    {
+        if (!propertyValues.Contains("Value is null.")) Erreurs.Add(string.Join(" | ", propertyValues));
+    }
+}
+
+/// <summary>Le programme comme il se joint : <see cref="ConnexionViewModel"/> sur le serveur, puis la démo.</summary>
+public sealed class AppliTests : IDisposable
+{
+    // Le site des mises à jour est lu une fois, au premier usage de MiseAJour : il pointe ici,
+    // sur la boucle locale, et sert la liste des versions que le test pose.
+    static readonly HttpListener Site;
+    static string versions = "";
+
+    static AppliTests()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        var adresse = $"http://127.0.0.1:{port}/Caselia/";
+        Environment.SetEnvironmentVariable("DRAVOVIK_SITE", adresse);
+        Site = new HttpListener { Prefixes = { adresse } };
+        Site.Start();
+        _ = Task.Run(async () =>
+        {
+            while (Site.IsListening)
+            {
+                var c = await Site.GetContextAsync();
+                var texte = c.Request.Url!.AbsolutePath.EndsWith("versions.txt") ? versions : "{}";
+                c.Response.StatusCode = texte == "" ? 404 : 200;
+                await c.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(texte));
+                c.Response.Close();
+            }
+        });
+    }
+
+    readonly string dossier = Directory.CreateTempSubdirectory("caselia-tests").FullName;
+
+    public AppliTests()
+    {
+        PreferencesLangue.Fichier = Path.Combine(dossier, "langue.json");
+        PreferencesMenu.Fichier = Path.Combine(dossier, "menu.json");
+        Langues.Appliquer("fr");
+    }
+
+    public void Dispose()
+    {
+        Langues.Appliquer("fr");
+        Fenetres.MessagesInformes = null;
+        Fenetres.ReponseConfirmer = null;
+        Directory.Delete(dossier, true);
+    }
+
+    static ConnexionViewModel Connexion() =>
+        new(new ApiHttp(new HttpClient { BaseAddress = new Uri("http://127.0.0.1:9") }));
+
+    static ConnexionViewModel EnDemo()
+    {
+        var vm = Connexion();
+        vm.EntrerDemoCommand.Execute(null);
+        return vm;
+    }
+
+    static async Task Attendre(Func<bool> fait)
+    {
+        for (int i = 0; i < 250 && !fait(); i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            await Task.Delay(20);
+        }
+        Assert.True(fait());
+    }
+
+    // Un texte de la forme Menu_Mois : le nom d'une ressource montré à la place de son texte.
+    static readonly Regex NomDeTexte = new(@"^[A-Z][A-Za-z]*_[A-Za-z0-9_]+$");
+
+    static void SansErreur(Window w, ErreursDeLiaison journal)
+    {
+        Dispatcher.UIThread.RunJobs();
+        w.UpdateLayout();
+        Assert.True(journal.Erreurs.Count == 0, string.Join("\n", journal.Erreurs));
+        Assert.DoesNotContain(w.GetVisualDescendants().OfType<TextBlock>().Select(t => t.Text ?? ""), NomDeTexte.IsMatch);
+    }
+
+    [AvaloniaFact]
+    public async Task ChaqueVueSeConstruitAvecSonViewModelSurLaDemo()
+    {
+        var journal = new ErreursDeLiaison();
+        Logger.Sink = journal;
+        try
+        {
+            var vm = Connexion();
+            var fenetre = new FenetrePrincipale { DataContext = vm };
+            fenetre.Show();
+            SansErreur(fenetre, journal);
+
+            vm.EntrerDemoCommand.Execute(null);
+            foreach (var aller in new[] { vm.AllerMouvementsCommand, vm.AllerDocumentsCommand, vm.AllerComptesCommand,
+                         vm.AllerRechercheCommand, vm.AllerPrevisionnelCommand, vm.Accueil.ImporterDepenseCommand, vm.AllerMoisCommand })
+            {
+                aller.Execute(null);
+                SansErreur(fenetre, journal);
+            }
+            vm.Previsionnel.ChoisirOngletCommand.Execute("1");
+            SansErreur(fenetre, journal);
+            vm.Previsionnel.ChoisirOngletCommand.Execute("2");
+            SansErreur(fenetre, journal);
+            // Les volets de détail, ouverts sur une ligne.
+            vm.AllerMouvementsCommand.Execute(null);
+            vm.Mouvements.Selection = vm.Mouvements.Lignes.First();
+            SansErreur(fenetre, journal);
+            vm.AllerDocumentsCommand.Execute(null);
+            vm.Documents.Selection = vm.Documents.Lignes.First();
+            SansErreur(fenetre, journal);
+
+            var fiche = new DocumentFicheViewModel(vm.Api, vm.Documents.Lignes.First().Id, () => { });
+            await fiche.Charger();
+            foreach (var contenu in new Control[]
+                     {
+                         new DocumentFiche { DataContext = fiche },
+                         new MotDePasseVue { DataContext = new MotDePasseViewModel("titre", _ => Task.CompletedTask, "détail") },
+                     })
+            {
+                var w = new Window { Content = contenu };
+                w.Show();
+                SansErreur(w, journal);
+            }
+            foreach (var feuille in new FeuilleVue[]
+                     {
+                         new NouveautesVue { DataContext = new NouveautesViewModel("titre", "sous-titre", [new(new Version(1, 0, 1), "14/12/2026", ["ligne"])], "OK", true) },
+                         new ProgressionVue { DataContext = new ProgressionViewModel { Titre = "titre", Texte = "texte" } },
+                     })
+            {
+                var w = new FenetreDialogue(feuille, "Caselia");
+                w.Show();
+                SansErreur(w, journal);
+            }
+        }
+        finally { Logger.Sink = null; }
+    }
+
+    [AvaloniaFact]
+    public void LaCarteBasculeEntreConnexionEtInscription()
+    {
+        var vm = Connexion();
+        Assert.Equal(T.Connexion_Titre, vm.TxtTitre);
+        vm.BasculerCommand.Execute(null);
+        Assert.True(vm.Inscription);
+        Assert.Equal((T.Inscription_Titre, T.Inscription_Valider, T.Connexion_DejaCompte), (vm.TxtTitre, vm.TxtAction, vm.TxtBascule));
+    }
+
+    // Mois et Prévisionnel montrent le calcul du prévisionnel (Calcul.Calculer), Comptes est
+    // chargé au démarrage de la session, après l'accueil.
+    [AvaloniaTheory]
+    [InlineData("Mois")]
+    [InlineData("Mouvements")]
+    [InlineData("Documents")]
+    [InlineData("Comptes")]
+    [InlineData("Recherche")]
+    [InlineData("Previsionnel")]
+    public async Task LaDemoRemplitChaquePageDuMenu(string page)
+    {
+        var vm = EnDemo();
+        Assert.True(vm.Connecte);
+        Assert.Same(vm, vm.Contenu);
+        vm.Recherche.Texte = "Super";
+        var (aller, remplie) = page switch
+        {
+            "Mois" => (vm.AllerMoisCommand, () => vm.Accueil.Derniers.Count > 0 && vm.Accueil.AvecPointBas),
+            "Mouvements" => (vm.AllerMouvementsCommand, () => vm.Mouvements.Lignes.Count > 0),
+            "Documents" => (vm.AllerDocumentsCommand, () => vm.Documents.Lignes.Count > 0),
+            "Comptes" => (vm.AllerComptesCommand, () => vm.Comptes.Comptes.Count > 0),
+            "Recherche" => (vm.AllerRechercheCommand, () => vm.Recherche.Trouves.Count > 0),
+            _ => (vm.AllerPrevisionnelCommand, new Func<bool>(() => vm.Previsionnel.Lignes.Count > 0)),
+        };
+        aller.Execute(null);
+        Assert.Equal(page, vm.Page.ToString());
+        await Attendre(remplie);
+        Assert.Null(vm.Erreur);
+    }
+
+    [AvaloniaFact]
+    public void QuitterLaDemoRameneALaCarteDeConnexion()
+    {
+        var vm = EnDemo();
+        vm.QuitterDemoCommand.Execute(null);
+        Assert.True(vm.MontrerConnexion);
+        Assert.Null(vm.Contenu);
+        Assert.False(vm.EnDemo);
+        Assert.IsType<ApiHttp>(vm.Api);
+        Assert.True(vm.EntrerDemoCommand.CanExecute(null));
+    }
+
+    // La langue choisie change les textes tout de suite et reste celle du démarrage suivant.
+    [AvaloniaTheory]
+    [InlineData("1", "es")]
+    [InlineData("2", "en")]
+    public void LaLangueChoisieChangeLesTextesEtResteAuDemarrageSuivant(string index, string code)
+    {
+        var vm = EnDemo();
+        vm.ChoisirLangueCommand.Execute(index);
+        var culture = CultureInfo.GetCultureInfo(code);
+        Assert.Equal(T.ResourceManager.GetString("Principal_Deconnecter", culture), vm.TxtDeconnecter);
+        Assert.Equal(code.ToUpperInvariant(), vm.CodeLangue);
+        Assert.True(vm.EnDemo);
+
+        Langues.Appliquer("fr");
+        Langues.Appliquer(PreferencesLangue.Lire());
+        Assert.Equal(code, Langues.Courante);
+        Assert.Equal(T.ResourceManager.GetString("Connexion_Titre", culture), Connexion().TxtTitre);
+    }
+
+    // Une demande de mise à jour dit ce qu'elle trouve : une version plus récente s'annonce et
+    // se propose, sinon le programme est à jour, ou le site ne répond pas.
+    [AvaloniaTheory]
+    [InlineData("1.0.0\n1.0.2|notes\n", null)]
+    [InlineData("1.0.1\n", "MAJ_ADejour")]
+    [InlineData("", "MAJ_SiteInjoignable")]
+    public async Task RechercherUneMiseAJour(string liste, string? message)
+    {
+        versions = liste;
+        Fenetres.MessagesInformes = [];
+        Fenetres.ReponseConfirmer = false;
+        await MiseAJour.Verifier(false);
+        string[] attendus = message is null ? [] : [T.ResourceManager.GetString(message)!];
+        Assert.Equal(attendus, Fenetres.MessagesInformes);
+        if (message is null) Assert.Equal(new Version(1, 0, 2), MiseAJour.Publiee);
+    }
+}
