@@ -196,6 +196,8 @@ public static partial class MiseAJour
         var (_, chemin, fichier) = Ici(version);
         var dmg = Path.Combine(Plateforme.DossierTelechargements, fichier);
         var partiel = dmg + ".part";
+        // Téléchargements peut manquer hors Mac (un compte Linux neuf).
+        Directory.CreateDirectory(Plateforme.DossierTelechargements);
 
         using var annulation = new CancellationTokenSource();
         var avancement = new ProgressionViewModel
