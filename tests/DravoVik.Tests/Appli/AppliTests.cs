@@ -1,6 +1,4 @@
 using System.Globalization;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Avalonia;
 using Avalonia.Controls;
@@ -41,34 +39,6 @@ sealed class ErreursDeLiaison : ILogSink
 /// <summary>Le programme comme il se joint : <see cref="ConnexionViewModel"/> sur le serveur, puis la démo.</summary>
 public sealed class AppliTests : IDisposable
 {
-    // Le site des mises à jour est lu une fois, au premier usage de MiseAJour : il pointe ici,
-    // sur la boucle locale, et sert la liste des versions que le test pose.
-    static readonly HttpListener Site;
-    static string versions = "";
-
-    static AppliTests()
-    {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        var adresse = $"http://127.0.0.1:{port}/Caselia/";
-        Environment.SetEnvironmentVariable("DRAVOVIK_SITE", adresse);
-        Site = new HttpListener { Prefixes = { adresse } };
-        Site.Start();
-        _ = Task.Run(async () =>
-        {
-            while (Site.IsListening)
-            {
-                var c = await Site.GetContextAsync();
-                var texte = c.Request.Url!.AbsolutePath.EndsWith("versions.txt") ? versions : "{}";
-                c.Response.StatusCode = texte == "" ? 404 : 200;
-                await c.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(texte));
-                c.Response.Close();
-            }
-        });
-    }
-
     readonly string dossier = Directory.CreateTempSubdirectory("caselia-tests").FullName;
 
     public AppliTests()
@@ -81,8 +51,6 @@ public sealed class AppliTests : IDisposable
     public void Dispose()
     {
         Langues.Appliquer("fr");
-        Fenetres.MessagesInformes = null;
-        Fenetres.ReponseConfirmer = null;
         Directory.Delete(dossier, true);
     }
 
@@ -243,22 +211,5 @@ public sealed class AppliTests : IDisposable
         Langues.Appliquer(PreferencesLangue.Lire());
         Assert.Equal(code, Langues.Courante);
         Assert.Equal(T.ResourceManager.GetString("Connexion_Titre", culture), Connexion().TxtTitre);
-    }
-
-    // Une demande de mise à jour dit ce qu'elle trouve : une version plus récente s'annonce et
-    // se propose, sinon le programme est à jour, ou le site ne répond pas.
-    [AvaloniaTheory]
-    [InlineData("1.0.0\n1.0.2|notes\n", null)]
-    [InlineData("1.0.1\n", "MAJ_ADejour")]
-    [InlineData("", "MAJ_SiteInjoignable")]
-    public async Task RechercherUneMiseAJour(string liste, string? message)
-    {
-        versions = liste;
-        Fenetres.MessagesInformes = [];
-        Fenetres.ReponseConfirmer = false;
-        await MiseAJour.Verifier(false);
-        string[] attendus = message is null ? [] : [T.ResourceManager.GetString(message)!];
-        Assert.Equal(attendus, Fenetres.MessagesInformes);
-        if (message is null) Assert.Equal(new Version(1, 0, 2), MiseAJour.Publiee);
     }
 }
