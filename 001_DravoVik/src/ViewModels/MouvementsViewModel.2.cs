@@ -27,7 +27,8 @@ public sealed partial class MouvementsViewModel(IApi api, Action<Guid> ouvrirDoc
 	// Les comptes a choisir, "Tous les comptes" en premier.
 	public ObservableCollection<ChoixCompte> ComptesChoix { get; } = [];
 	[ObservableProperty] private string? _txtDocument;
-	[ObservableProperty] private int _compteIndex;
+	// -1, comme le selecteur tant que la liste est vide : le premier remplissage passe a 0, et le selecteur le suit.
+	[ObservableProperty] private int _compteIndex = -1;
 	public ObservableCollection<LigneMvt> Lignes { get; } = [];
 	public bool VoletOuvert => Selection is not null;
 	public string TitreMois => char.ToUpper(new DateTime(Annee, Mois, 1).ToString("MMMM yyyy", Langues.Affichee)[0]) + new DateTime(Annee, Mois, 1).ToString("MMMM yyyy", Langues.Affichee)[1..];

@@ -69,7 +69,7 @@ public sealed class AppliTests : IDisposable
         });
     }
 
-    readonly string dossier = Directory.CreateTempSubdirectory("caselia-tests").FullName;
+    internal readonly string dossier = Directory.CreateTempSubdirectory("caselia-tests").FullName;
 
     public AppliTests()
     {
@@ -86,17 +86,17 @@ public sealed class AppliTests : IDisposable
         Directory.Delete(dossier, true);
     }
 
-    static ConnexionViewModel Connexion() =>
+    internal static ConnexionViewModel Connexion() =>
         new(new ApiHttp(new HttpClient { BaseAddress = new Uri("http://127.0.0.1:9") }));
 
-    static ConnexionViewModel EnDemo()
+    internal static ConnexionViewModel EnDemo()
     {
         var vm = Connexion();
         vm.EntrerDemoCommand.Execute(null);
         return vm;
     }
 
-    static async Task Attendre(Func<bool> fait)
+    internal static async Task Attendre(Func<bool> fait)
     {
         for (int i = 0; i < 250 && !fait(); i++)
         {
