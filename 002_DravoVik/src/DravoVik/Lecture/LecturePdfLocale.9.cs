@@ -296,11 +296,11 @@ public static partial class LecturePdfLocale
         return new DateTime(d.Year, d.Month, 1);
     }
 
-    // Valeur de la première ligne la cellule de laquelle commence par le
-    // libellé donné (TVA, N° autoliquidation, etc.).
     private struct PdfTable { public List<Rangee> rangees; }
     private struct TextBlock { public List<string> Texts; }
 
+    // Valeur de la première ligne la cellule de laquelle commence par le
+    // libellé donné (TVA, N° autoliquidation, etc.).
     private static string? FindRowValue(string libelle, ref PdfTable a) =>
         a.rangees.Where(r => r.Cellules.Count >= 2 && r.Cellules[0].Texte.StartsWith(libelle, StringComparison.OrdinalIgnoreCase))
                  .Select(r => r.Cellules[1].Texte).FirstOrDefault();
