@@ -9,7 +9,7 @@ namespace DravoVik.Previsionnel;
 /// dépenses courantes (fixées, ou estimées sur l'historique) et hypothèses des scénarios choisis.
 /// Seuls les flux datés après aujourd'hui comptent : le passé est déjà dans le solde.
 /// </summary>
-public static partial class Calcul
+public static class Calcul
 {
     /// <summary>Mois projetés, le mois en cours compris (l'écran en montre douze).</summary>
     public const int NombreMois = 12;
