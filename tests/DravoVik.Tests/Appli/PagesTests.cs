@@ -26,6 +26,7 @@ public sealed class PagesTests : IDisposable
     public void Dispose()
     {
         Fenetres.ReponseDemander = null;
+        Fenetres.ReponseConfirmer = null;
         appli.Dispose();
     }
 
