@@ -221,18 +221,7 @@ public sealed class ServeurTests : IDisposable
             "05.03.2024 Oficina 1 Ref.: ABC123",
             "16.03.2024 RECIBO 121,00 1.979,00",
             "Más datos: FERRETERIA LOPEZ"));
-        File.WriteAllBytes(facture, Pdf.Ecrire(
-            " | | Factura nº F-2024-001",
-            "Ferretería López S.L.",
-            "Calle Mayor 3",
-            "28013 Madrid",
-            "NIF: B12345674 | | Fecha: 15/03/2024",
-            "",
-            "Concepto | Cantidad | Precio | Importe",
-            "Montaje de estanterías | 2 | 50,00 | 100,00",
-            "Base imponible | | | 100,00",
-            "IVA 21% | | | 21,00",
-            "Total factura | | | 121,00"));
+        File.WriteAllBytes(facture, Pdf.Ecrire(Pdf.Facture));
 
         var import = new ImportViewModel(api);
         await import.Deposer([releve, facture]);

@@ -72,18 +72,7 @@ public class LecteurTests
     [Fact]
     public async Task Facture_DonneNumeroDateTiersLignesEtTotaux()
     {
-        var pdf = Pdf.Ecrire(
-            " | | Factura nº F-2024-001",
-            "Ferretería López S.L.",
-            "Calle Mayor 3",
-            "28013 Madrid",
-            "NIF: B12345674 | | Fecha: 15/03/2024",
-            "",
-            "Concepto | Cantidad | Precio | Importe",
-            "Montaje de estanterías | 2 | 50,00 | 100,00",
-            "Base imponible | | | 100,00",
-            "IVA 21% | | | 21,00",
-            "Total factura | | | 121,00");
+        var pdf = Pdf.Ecrire(Pdf.Facture);
 
         var r = await Lecteur.Lire(pdf, "factura.pdf");
 

@@ -10,6 +10,22 @@ internal static class Pdf
 {
     static readonly double[] Colonnes = [50, 250, 350, 450];
 
+    /// <summary>Une facture espagnole : numéro, émetteur et son NIF, date, une ligne d'article, base, IVA et total.</summary>
+    public static readonly string[] Facture =
+    [
+        " | | Factura nº F-2024-001",
+        "Ferretería López S.L.",
+        "Calle Mayor 3",
+        "28013 Madrid",
+        "NIF: B12345674 | | Fecha: 15/03/2024",
+        "",
+        "Concepto | Cantidad | Precio | Importe",
+        "Montaje de estanterías | 2 | 50,00 | 100,00",
+        "Base imponible | | | 100,00",
+        "IVA 21% | | | 21,00",
+        "Total factura | | | 121,00",
+    ];
+
     public static byte[] Ecrire(params string[] rangees)
     {
         var builder = new PdfDocumentBuilder();
