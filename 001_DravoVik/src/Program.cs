@@ -10,7 +10,7 @@ internal static class Program
     public static void Main(string[] args)
     {
         // La langue enregistrée s'applique avant toute fenêtre : les textes se lisent à leur
-        // création, et un changement de langue n'est retenu que pour le démarrage suivant.
+        // création ; un changement de langue s'applique aussitôt (les pages sont reconstruites).
         Langues.Appliquer(PreferencesLangue.Lire());
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);
     }

@@ -1,7 +1,7 @@
 using System;
-using System.Globalization;
 using Avalonia.Markup.Xaml;
 using Avalonia.Metadata;
+using DravoVik.Services;
 
 // {T …} sans préfixe se lit aussi dans l'espace de noms d'Avalonia.
 [assembly: XmlnsDefinition("https://github.com/avaloniaui", "DravoVik.Views")]
@@ -13,5 +13,5 @@ namespace DravoVik.Views;
 public sealed class TExtension(string cle) : MarkupExtension
 {
     public override object ProvideValue(IServiceProvider serviceProvider) =>
-        T.ResourceManager.GetString(cle, CultureInfo.CurrentUICulture) ?? cle;
+        Langues.Texte(cle, Langues.Courante);
 }
