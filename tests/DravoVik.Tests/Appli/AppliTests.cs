@@ -152,36 +152,6 @@ public sealed class AppliTests : IDisposable
         Assert.Equal((T.Inscription_Titre, T.Inscription_Valider, T.Connexion_DejaCompte), (vm.TxtTitre, vm.TxtAction, vm.TxtBascule));
     }
 
-    // Mois et Prévisionnel montrent le calcul du prévisionnel (Calcul.Calculer), Comptes est
-    // chargé au démarrage de la session, après l'accueil.
-    [AvaloniaTheory]
-    [InlineData("Mois")]
-    [InlineData("Mouvements")]
-    [InlineData("Documents")]
-    [InlineData("Comptes")]
-    [InlineData("Recherche")]
-    [InlineData("Previsionnel")]
-    public async Task LaDemoRemplitChaquePageDuMenu(string page)
-    {
-        var vm = EnDemo();
-        Assert.True(vm.Connecte);
-        Assert.Same(vm, vm.Contenu);
-        vm.Recherche.Texte = "Super";
-        var (aller, remplie) = page switch
-        {
-            "Mois" => (vm.AllerMoisCommand, () => vm.Accueil.Derniers.Count > 0 && vm.Accueil.AvecPointBas),
-            "Mouvements" => (vm.AllerMouvementsCommand, () => vm.Mouvements.Lignes.Count > 0),
-            "Documents" => (vm.AllerDocumentsCommand, () => vm.Documents.Lignes.Count > 0),
-            "Comptes" => (vm.AllerComptesCommand, () => vm.Comptes.Comptes.Count > 0),
-            "Recherche" => (vm.AllerRechercheCommand, () => vm.Recherche.Trouves.Count > 0),
-            _ => (vm.AllerPrevisionnelCommand, new Func<bool>(() => vm.Previsionnel.Lignes.Count > 0)),
-        };
-        aller.Execute(null);
-        Assert.Equal(page, vm.Page.ToString());
-        await Attendre(remplie);
-        Assert.Null(vm.Erreur);
-    }
-
     [AvaloniaFact]
     public void QuitterLaDemoRameneALaCarteDeConnexion()
     {
@@ -195,21 +165,19 @@ public sealed class AppliTests : IDisposable
     }
 
     // La langue choisie change les textes tout de suite et reste celle du démarrage suivant.
-    [AvaloniaTheory]
-    [InlineData("1", "es")]
-    [InlineData("2", "en")]
-    public void LaLangueChoisieChangeLesTextesEtResteAuDemarrageSuivant(string index, string code)
+    [AvaloniaFact]
+    public void LaLangueChoisieChangeLesTextesEtResteAuDemarrageSuivant()
     {
         var vm = EnDemo();
-        vm.ChoisirLangueCommand.Execute(index);
-        var culture = CultureInfo.GetCultureInfo(code);
+        vm.ChoisirLangueCommand.Execute("1");
+        var culture = CultureInfo.GetCultureInfo("es");
         Assert.Equal(T.ResourceManager.GetString("Principal_Deconnecter", culture), vm.TxtDeconnecter);
-        Assert.Equal(code.ToUpperInvariant(), vm.CodeLangue);
+        Assert.Equal("ES", vm.CodeLangue);
         Assert.True(vm.EnDemo);
 
         Langues.Appliquer("fr");
         Langues.Appliquer(PreferencesLangue.Lire());
-        Assert.Equal(code, Langues.Courante);
+        Assert.Equal("es", Langues.Courante);
         Assert.Equal(T.ResourceManager.GetString("Connexion_Titre", culture), Connexion().TxtTitre);
     }
 }

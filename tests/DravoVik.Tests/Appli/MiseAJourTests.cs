@@ -17,7 +17,8 @@ using Xunit;
 namespace DravoVik.Tests.Appli;
 
 /// <summary>Le site des mises à jour : le serveur de remplacement (stubs/Serveur) sur la boucle locale, qui
-/// sert un dossier que chaque test remplit ; le profil (réglages, Téléchargements) est un dossier temporaire.</summary>
+/// sert un dossier que chaque test remplit ; le profil (réglages, Téléchargements, trousseau) est un dossier
+/// temporaire. Le serveur s'arrête et les dossiers s'effacent à la fin du passage.</summary>
 static class SiteDeTest
 {
     internal static readonly string Dossier = Directory.CreateTempSubdirectory("caselia-site").FullName;
@@ -32,6 +33,12 @@ static class SiteDeTest
         var serveur = Serveur.Creer(["--urls", "http://127.0.0.1:0", "--site", Dossier]);
         serveur.StartAsync().GetAwaiter().GetResult();
         Environment.SetEnvironmentVariable("DRAVOVIK_SITE", serveur.Urls.First() + "/Caselia/");
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            serveur.StopAsync().GetAwaiter().GetResult();
+            Directory.Delete(Dossier, true);
+            Directory.Delete(profil, true);
+        };
     }
 }
 

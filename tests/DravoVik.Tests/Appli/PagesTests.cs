@@ -133,6 +133,7 @@ public sealed class PagesTests : IDisposable
         vm.AllerDocumentsCommand.Execute(null);
         var d = vm.Documents;
         d.FiltrerCommand.Execute("a_verifier");
+        Assert.NotEmpty(d.Lignes);
         Assert.All(d.Lignes, l => Assert.True(l.EstAVerifier));
         d.FiltrerCommand.Execute(null);
         d.Selection = d.Lignes.First(l => l.Dto.NomFichier.EndsWith(".jpg"));
@@ -318,6 +319,7 @@ public sealed class PagesTests : IDisposable
         Assert.Equal(-500m, e.Lignes.Single(l => l.Libelle == "Vélo").E.Montant);
 
         await e.FiltrerCommand.ExecuteAsync("recette");
+        Assert.NotEmpty(e.Lignes);
         Assert.All(e.Lignes, l => Assert.True(l.E.Montant > 0));
         await e.FiltrerCommand.ExecuteAsync(null);
 
@@ -480,23 +482,15 @@ public sealed class PagesTests : IDisposable
         }
     }
 
-    // Modifié ailleurs : la page relit ce que le serveur tient, garde la saisie et le dit.
+    // Modifié ailleurs : la page relit ce que le serveur tient, garde la saisie et le dit (les comptes et
+    // les échéances : ServeurTests.LeSecondEnregistrementRecoitLeConflitEtRelit).
     [AvaloniaTheory]
     [InlineData("Corriger")]
-    [InlineData("RenommerCompte")]
-    [InlineData("SaisirSolde")]
-    [InlineData("ModifierEcheance")]
     [InlineData("ModifierScenario")]
     public async Task UnConflitDeVersionGardeLaSaisieEtLeDit(string appel)
     {
         var api = Conflit.Sur(appel);
-        (ViewModelBase page, string attendu, Func<bool> gardee) = appel switch
-        {
-            "Corriger" => await Fiche(),
-            "RenommerCompte" or "SaisirSolde" => await Compte(),
-            "ModifierEcheance" => await Echeance(),
-            _ => await Scenario(),
-        };
+        (ViewModelBase page, string attendu, Func<bool> gardee) = appel == "Corriger" ? await Fiche() : await Scenario();
         Assert.Equal(attendu, page.Erreur);
         Assert.True(gardee());
 
@@ -507,26 +501,6 @@ public sealed class PagesTests : IDisposable
             f.Tiers = "Primeur";
             await f.EnregistrerCommand.ExecuteAsync(null);
             return (f, T.Fiche_Conflit, () => f.Tiers == "Primeur" && f.Modifie);
-        }
-        async Task<(ViewModelBase, string, Func<bool>)> Compte()
-        {
-            var c = new ComptesViewModel(api);
-            await c.Charger();
-            c.Selection = c.Comptes[0];
-            c.NomEdition = "Joint";
-            c.SaisirSoldeCommand.Execute(null);
-            c.SoldeTxt = "10";
-            await (appel == "SaisirSolde" ? c.EnregistrerSoldeCommand : c.RenommerCommand).ExecuteAsync(null);
-            return (c, "modifié ailleurs", () => appel == "SaisirSolde" ? c.SaisieSolde && c.SoldeTxt == "10" : c.NomEdition == "Joint");
-        }
-        async Task<(ViewModelBase, string, Func<bool>)> Echeance()
-        {
-            var e = new EcheancesViewModel(api);
-            await e.Charger();
-            e.Selection = e.Lignes[0];
-            e.MontantTxt = "77";
-            await e.EnregistrerCommand.ExecuteAsync(null);
-            return (e, "modifié ailleurs", () => e.EnEdition && e.MontantTxt == "77");
         }
         async Task<(ViewModelBase, string, Func<bool>)> Scenario()
         {

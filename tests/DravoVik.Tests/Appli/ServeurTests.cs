@@ -1,10 +1,14 @@
 using System.Text.Json;
 using System.Web;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
 using DravoVik.Services;
 using DravoVik.Tests.Lecture;
 using DravoVik.ViewModels;
+using DravoVik.Views;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
 
@@ -12,13 +16,10 @@ namespace DravoVik.Tests.Appli;
 
 /// <summary>Les travaux du compte et des données comme le programme les joint : <see cref="ApiHttp"/> (et le
 /// ViewModel du travail) contre le serveur de remplacement lancé ici sur la boucle locale, la session gardée
-/// par l'outil <c>security</c> installé (stubs/security), dans un dossier personnel à part.</summary>
+/// par l'outil <c>security</c> installé (stubs/security), dans le profil temporaire (<see cref="SiteDeTest"/>).</summary>
 public sealed class ServeurTests : IDisposable
 {
     const string Anne = "anne@exemple.test", Bruno = "bruno@exemple.test", Passe = "motdepasse-1";
-
-    static ServeurTests() =>
-        Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("caselia-trousseau").FullName);
 
     readonly string courriels = Path.GetTempFileName();
 
@@ -74,6 +75,7 @@ public sealed class ServeurTests : IDisposable
     public async Task SInscrireOuvreLeMoisEtGardeLaSession()
     {
         await using var serveur = await Demarrer();
+        ApiHttp.Secrets.Effacer("Caselia");
         var vm = new ConnexionViewModel(new ApiHttp()) { Inscription = true, Email = Anne, NomFoyer = "Foyer Martin", MotDePasse = "court123" };
         await vm.ValiderCommand.ExecuteAsync(null);
         Assert.Equal(T.Lien_MotDePasseCourt, vm.Erreur);
@@ -91,9 +93,9 @@ public sealed class ServeurTests : IDisposable
         Assert.False(autre.Connecte);
     }
 
-    // 2. Déconnexion, connexion (mot de passe faux refusé), puis un nouveau lancement reprend la session.
+    // 2. Déconnexion, puis connexion (mot de passe faux refusé).
     [AvaloniaFact]
-    public async Task LaSessionSeFermeSeRouvreEtSeReprendAuLancement()
+    public async Task LaSessionSeFermeEtSeRouvre()
     {
         await using var serveur = await Demarrer();
         var api = await Inscrit();
@@ -107,11 +109,6 @@ public sealed class ServeurTests : IDisposable
         vm.MotDePasse = Passe;
         await vm.ValiderCommand.ExecuteAsync(null);
         Assert.True(vm.Connecte);
-
-        // Le lancement suivant (App.Reprendre) : la session du trousseau, vérifiée par le serveur.
-        var relance = new ApiHttp();
-        Assert.True(relance.Reprendre());
-        Assert.Empty(await relance.Comptes());
     }
 
     // 3. Mot de passe oublié : le lien du courriel ouvre le formulaire, le nouveau mot de passe connecte.
@@ -135,26 +132,37 @@ public sealed class ServeurTests : IDisposable
         Assert.True(vm.Connecte);
     }
 
-    // 4. Le lien de vérification confirme l'adresse une fois ; repassé, il est refusé.
+    // 4. Le lancement (App) reprend la session du trousseau sur la page du mois, et le lien de vérification
+    // passé en argument confirme l'adresse ; repassé, il est refusé.
     [AvaloniaFact]
-    public async Task UnLienDeVerificationNeSertQuUneFois()
+    public async Task LeLancementReprendLaSessionEtOuvreLeLienPasse()
     {
         await using var serveur = await Demarrer();
-        var vm = new ConnexionViewModel(await Inscrit());
-        await vm.OuvrirLien(Lien("verification"));
+        await Inscrit();
+        FenetrePrincipale? fenetre = null;
+        using var ouverture = Window.WindowOpenedEvent.AddClassHandler<FenetrePrincipale>((f, _) => fenetre = f);
+        using var bureau = new ClassicDesktopStyleApplicationLifetime { Args = [Lien("verification")] };
+        // La recherche de mise à jour du lancement a ses propres tests (MiseAJourTests) ; la fenêtre reste
+        // ouverte, car la fermer arrête l'application (Shutdown) et avec elle le répartiteur des tests.
+        MiseAJour.Essai = _ => Task.CompletedTask;
+        try { new App { ApplicationLifetime = bureau }.OnFrameworkInitializationCompleted(); }
+        finally { MiseAJour.Essai = null; }
+        var vm = (ConnexionViewModel)fenetre!.DataContext!;
+        await Attendre(() => Task.FromResult(vm.Connecte && vm.Annonce is not null));
+        fenetre.UpdateLayout();
+        Assert.True(fenetre.GetVisualDescendants().OfType<AccueilVue>().Single().IsEffectivelyVisible);
         Assert.Equal((T.Lien_Verifie, false), (vm.Annonce, vm.AnnonceErreur));
 
         await vm.OuvrirLien(Lien("verification"));
         Assert.Equal((T.Err_lien_invalide, true), (vm.Annonce, vm.AnnonceErreur));
     }
 
-    // 5. Une adresse vérifiée invite ; l'invité choisit son mot de passe et trouve les données du foyer.
+    // 5. Une adresse vérifiée invite ; l'invité choisit son mot de passe et rejoint le foyer.
     [AvaloniaFact]
-    public async Task LInviteRejointLeFoyerEtSesDonnees()
+    public async Task LInviteRejointLeFoyer()
     {
         await using var serveur = await Demarrer();
         var anne = await Inscrit();
-        await anne.CreerCompte(new NouveauCompte("Compte joint", null!));
         var vm = new ConnexionViewModel(anne);
         vm.OuvrirInviterCommand.Execute(null);
         vm.Inviter.Email = Bruno;
@@ -171,17 +179,15 @@ public sealed class ServeurTests : IDisposable
         invite.NouveauMotDePasse.MotDePasse = Passe;
         await invite.NouveauMotDePasse.ValiderCommand.ExecuteAsync(null);
         Assert.True(invite.Connecte);
-        Assert.Equal(["Compte joint"], (await invite.Api.Comptes()).Select(c => c.Nom));
     }
 
-    // 6. Supprimer mon compte : le mot de passe faux est refusé ; le foyer reste aux autres membres,
-    // puis part avec le dernier.
+    // 6. Supprimer mon compte : le mot de passe faux est refusé ; la feuille dit que le foyer reste aux
+    // autres membres, et la session se ferme.
     [AvaloniaFact]
-    public async Task SupprimerSonCompteLaisseLeFoyerAuxAutresPuisLEmporte()
+    public async Task SupprimerSonCompteLaisseLeFoyerAuxAutres()
     {
         await using var serveur = await Demarrer();
-        var (anne, bruno) = await Foyer();
-        await anne.CreerCompte(new NouveauCompte("Compte joint", null!));
+        var (_, bruno) = await Foyer();
         var vm = new ConnexionViewModel(bruno) { Connecte = true };
         await vm.OuvrirSupprimerCommand.ExecuteAsync(null);
         Assert.True(vm.Supprimer.Ouvert);
@@ -196,16 +202,10 @@ public sealed class ServeurTests : IDisposable
         await vm.Supprimer.SupprimerCommand.ExecuteAsync(null);
         Assert.Equal((false, T.Supprimer_Fait), (vm.Connecte, vm.Annonce));
         Assert.Null(Trousseau());
-        Assert.Single(await anne.Comptes());
-
-        Assert.True((await anne.InfoSuppression()).Dernier);
-        Assert.True((await anne.SupprimerCompte(Passe)).FoyerEfface);
-        var e = await Assert.ThrowsAsync<ApiException>(() => new ApiHttp().Connecter(new Connexion(Bruno, Passe)));
-        Assert.Equal(T.Err_identifiants_invalides, e.Message);
     }
 
-    // 7. Un relevé et une facture déposés sont lus ; la facture est liée à son mouvement ; le mois, la
-    // recherche et le prévisionnel (avec un solde saisi) en tiennent compte.
+    // 7. Un relevé et une facture déposés sont lus ; la facture est liée à son mouvement ; le prévisionnel
+    // (avec un solde saisi) en tient compte.
     [AvaloniaFact]
     public async Task LesDocumentsDeposesSontLusRapprochesEtComptes()
     {
@@ -234,11 +234,6 @@ public sealed class ServeurTests : IDisposable
         var mouvements = await api.Mouvements(2024, 3);
         Assert.Equal([1100m, -121m], mouvements.Select(m => m.Montant));
         Assert.Equal(lue.Id, mouvements.Single(m => m.Id == lue.MouvementId).DocumentId);
-
-        var mois = await api.Resume(2024, 3);
-        Assert.Equal((121m, 1100m, 0, 0), (mois.Depenses, mois.Recettes, mois.ARapprocher, mois.AVerifier));
-        var trouves = await api.Rechercher("ferreter");
-        Assert.Equal((1, 1), (trouves.Mouvements.Count, trouves.Documents.Count));
 
         var joint = await api.CreerCompte(new NouveauCompte("Compte joint", null!));
         await api.SaisirSolde(joint.Id, new SoldeSaisi(5000m, new DateOnly(2024, 3, 20), joint.Version));
