@@ -20,12 +20,14 @@ public class App : Application
     public override void OnFrameworkInitializationCompleted()
     {
         // Only ApiException is marked handled here; any other exception stays unhandled and still
-        // reaches the default crash path. The view model is told the session was lost.
+        // reaches the default crash path. A lost session sends the view model back to the form;
+        // any other API error is announced.
         Dispatcher.UIThread.UnhandledException += (_, e) =>
         {
             if (e.Exception is not ApiException) return;
             e.Handled = true;
-            vm?.SessionPerdue(e.Exception.Message);
+            if (e.Exception is ApiSessionException) vm?.SessionPerdue(e.Exception.Message);
+            else if (vm is not null) (vm.Annonce, vm.AnnonceErreur) = (e.Exception.Message, true);
         };
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {

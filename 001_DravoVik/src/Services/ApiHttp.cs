@@ -253,8 +253,12 @@ public sealed class ApiHttp : IApi
             form.Add(new StringContent(c.ToString()), "compteId");
         }
         using HttpResponseMessage r = await Envoyer(HttpMethod.Post, "/documents", form, session: session);
-        // Unlike Lire, parsing errors here are not wrapped in ApiException.
-        return (await r.Content.ReadFromJsonAsync<DocumentDto>(Json))!;
+        // As in Lire, a body that cannot be read or parsed is reported as a network error.
+        try { return (await r.Content.ReadFromJsonAsync<DocumentDto>(Json))!; }
+        catch (Exception exc) when (exc is JsonException or IOException or HttpRequestException or NotSupportedException)
+        {
+            throw new ApiException(T.Err_Reseau);
+        }
     }
 
     public async Task<IReadOnlyList<DocumentDto>> Documents(string? etat) =>

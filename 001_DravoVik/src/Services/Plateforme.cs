@@ -98,10 +98,11 @@ public static partial class Plateforme
     /// <summary>Ouvre l'explorateur de fichiers à l'endroit du fichier qu'on lui donne.</summary>
     public static void MontrerDansDossier(string chemin)
     {
-        // The path is quoted so that spaces don't split the /select argument; outside Windows,
-        // "open -R" is used even on Linux.
+        // The path is quoted so that spaces don't split the /select argument; "open -R" is Mac's,
+        // elsewhere the folder itself is opened.
         if (OperatingSystem.IsWindows()) Process.Start(new ProcessStartInfo("explorer.exe") { Arguments = $"/select,\"{chemin}\"" });
-        else Process.Start("open", ["-R", chemin]);
+        else if (OperatingSystem.IsMacOS()) Process.Start("open", ["-R", chemin]);
+        else Ouvrir(Path.GetDirectoryName(chemin)!);
     }
 
     /// <summary>
@@ -135,11 +136,12 @@ public static partial class Plateforme
 
     private static partial class Mac
     {
-        private static (int code, string sortie) Security(params string[] args)
+        private static (int code, string sortie) Security(string[] args, string? entree = null)
         {
-            var info = new ProcessStartInfo("/usr/bin/security") { RedirectStandardOutput = true, RedirectStandardError = true };
+            var info = new ProcessStartInfo("/usr/bin/security") { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = entree is not null };
             foreach (var a in args) info.ArgumentList.Add(a);
             using var p = Process.Start(info)!;
+            if (entree is not null) { p.StandardInput.Write(entree); p.StandardInput.Close(); }
             // Reading all of stdout first keeps the child from blocking on a full pipe; stderr is
             // redirected but never read, so a large error output could still stall it.
             var sortie = p.StandardOutput.ReadToEnd(); // avant WaitForExit, sinon blocage si le tampon se remplit
@@ -166,8 +168,9 @@ public static partial class Plateforme
         public static void Ecrire(string service, string compte, string valeur)
         {
             // -U updates an existing entry for the same account and service instead of failing on
-            // a duplicate.
-            if (Security(["add-generic-password", "-U", "-a", compte, "-s", service, "-w", valeur]).code != 0)
+            // a duplicate. A bare -w, last, makes security ask for the secret twice on its input,
+            // so the secret never shows in the process list.
+            if (Security(["add-generic-password", "-U", "-a", compte, "-s", service, "-w"], $"{valeur}\n{valeur}\n").code != 0)
                 throw new InvalidOperationException(T.Err_Trousseau);
         }
 

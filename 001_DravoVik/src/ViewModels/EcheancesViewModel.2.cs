@@ -126,6 +126,10 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 		Fin = e.Fin?.ToDateTime(TimeOnly.MinValue);
 		OnPropertyChanged(nameof(CompteIndex));
 		OnPropertyChanged(nameof(Titre));
+		// The panel may stay open from a saved échéance to a new one, so the delete button is
+		// re-evaluated here too, not only when EnEdition changes.
+		OnPropertyChanged(nameof(PeutSupprimer));
+		SupprimerCommand.NotifyCanExecuteChanged();
 		EnEdition = true;
 	}
 

@@ -27,14 +27,16 @@ public sealed partial class ImportViewModel : ViewModelBase
 
     public bool Actif => minuteur.IsEnabled;
 
-    public async Task Tic()
+    /// False when the session was lost, which stops the sweep.
+    public async Task<bool> Tic()
     {
         // Only a lost session stops the sweep here; other failures are left to Garder.
-        try { await Rafraichir(); }
+        try { await Rafraichir(); return true; }
         catch (ApiSessionException e)
         {
             Arreter();
             SessionPerdue?.Invoke(e.Message);
+            return false;
         }
     }
 
@@ -46,10 +48,9 @@ public sealed partial class ImportViewModel : ViewModelBase
     /// something is still being read.
     public async Task Reprendre()
     {
-        await Tic();
-        // The first sweep runs before the timer starts, so a roll already finished never starts it
-        // again.
-        if (Envois.Any(e => e.EstEnCours)) minuteur.Start();
+        // The first sweep runs before the timer starts, so a roll already finished, or a session
+        // lost, never starts it again.
+        if (await Tic() && Envois.Any(e => e.EstEnCours)) minuteur.Start();
     }
 
     [ObservableProperty, NotifyPropertyChangedFor(nameof(TxtSens))]
@@ -67,11 +68,18 @@ public sealed partial class ImportViewModel : ViewModelBase
     {
         // Extensions are compared in lower case, so ".PDF" is sent; other files are dropped
         // without a word. Each file waits for the one before, and the newest goes on top.
-        foreach (var f in chemins.Where(c => Extensions.Contains(Path.GetExtension(c).ToLowerInvariant())))
-            Envois.Insert(0, new Envoi(await api.Deposer(f, Sens)));
-        // Vide is computed from the collection, so it is raised by hand after inserting.
-        OnPropertyChanged(nameof(Vide));
-        if (Envois.Any(e => e.EstEnCours)) minuteur.Start();
+        try
+        {
+            foreach (var f in chemins.Where(c => Extensions.Contains(Path.GetExtension(c).ToLowerInvariant())))
+                Envois.Insert(0, new Envoi(await api.Deposer(f, Sens)));
+        }
+        finally
+        {
+            // Vide is computed from the collection, so it is raised by hand after inserting, and the
+            // files sent before a failed one are followed all the same.
+            OnPropertyChanged(nameof(Vide));
+            if (Envois.Any(e => e.EstEnCours)) minuteur.Start();
+        }
     });
 
     /// The status of what was sent, in one go; the timer stops once nothing is

@@ -228,6 +228,7 @@ public sealed partial class ScenariosViewModel : ViewModelBase
         var h = new HypotheseDto(Libelle.Trim(), SensIndex == 1 ? montant : -montant,
             debut, frequence, fin);
         var taille = s.Hypotheses.ToList();
+        var saisie = (Libelle, MontantTxt, SensIndex, FrequenceIndex, Date, Fin, index);
 
         // An index past the end falls back to an append rather than throwing.
         if (index >= 0 && index < taille.Count) taille[index] = h;
@@ -240,7 +241,13 @@ public sealed partial class ScenariosViewModel : ViewModelBase
             index = taille.Count - 1;
         }
 
-        await Enregistrer(s with { Hypotheses = taille }, null);
+        // Modifie ailleurs : la saisie revient dans le formulaire rouvert, sur la meme position.
+        await Enregistrer(s with { Hypotheses = taille }, () =>
+        {
+            (Libelle, MontantTxt, SensIndex, FrequenceIndex, Date, Fin, index) = saisie;
+            OnPropertyChanged(nameof(Titre));
+            EnEdition = true;
+        });
     });
 
     [RelayCommand] private Task SupprimerHypothese() => Garder(async () =>

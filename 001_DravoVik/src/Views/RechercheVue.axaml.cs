@@ -18,20 +18,21 @@ public partial class RechercheVue : UserControl
         {
             InitializeComponent();
 
-            // Each attach restores the saved layout and starts recording column changes.
+            // Each attach restores the saved layout; column changes are recorded from the start,
+            // hooked once with the view.
             AttachedToVisualTree += (_, _) =>
             {
                 Services.PositionsFenetres.SuivreVue(this, "RechercheVue");
-
-                // Retenir les changements de largeur ou d'ordre des colonnes du tableau.
-                // La finalisation d'un redimensionnement arrive en Released (l'en-tete suit le
-                // pointeur pile), tandis que ColumnReordered ne part qu'apres l'actualisation de
-                // la grille : les deux sont branches.
-                TableauRecherche.ColumnReordered += ColonneModifiee;
-                // handledEventsToo is needed because the column header may already have marked the
-                // release as handled, and the width would then never be saved.
-                TableauRecherche.AddHandler(PointerReleasedEvent, (s, e) => ColonneModifiee(s, e), RoutingStrategies.Bubble, handledEventsToo: true);
             };
+
+            // Retenir les changements de largeur ou d'ordre des colonnes du tableau.
+            // La finalisation d'un redimensionnement arrive en Released (l'en-tete suit le
+            // pointeur pile), tandis que ColumnReordered ne part qu'apres l'actualisation de
+            // la grille : les deux sont branches.
+            TableauRecherche.ColumnReordered += ColonneModifiee;
+            // handledEventsToo is needed because the column header may already have marked the
+            // release as handled, and the width would then never be saved.
+            TableauRecherche.AddHandler(PointerReleasedEvent, (s, e) => ColonneModifiee(s, e), RoutingStrategies.Bubble, handledEventsToo: true);
 
             DetachedFromVisualTree += (_, _) =>
             {

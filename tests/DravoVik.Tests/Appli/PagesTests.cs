@@ -298,7 +298,7 @@ public sealed class PagesTests : IDisposable
     [AvaloniaFact]
     public async Task LesEcheancesSeCreentSeModifientSeSupprimentEtSeSuggerent()
     {
-        var vm = EnDemo();
+        var (vm, f) = Fenetre();
         vm.AllerPrevisionnelCommand.Execute(null);
         vm.Previsionnel.ChoisirOngletCommand.Execute("1");
         var e = vm.Previsionnel.Echeances;
@@ -317,6 +317,10 @@ public sealed class PagesTests : IDisposable
         e.MontantTxt = "500";
         await e.EnregistrerCommand.ExecuteAsync(null);
         Assert.Equal(-500m, e.Lignes.Single(l => l.Libelle == "Vélo").E.Montant);
+        // Une nouvelle, ouverte depuis une enregistrée, n'a rien à supprimer.
+        e.NouvelleCommand.Execute(null);
+        Textes(f);
+        Assert.False(f.GetVisualDescendants().OfType<Button>().Single(b => b.Name == "SupprimerEcheance").IsVisible);
 
         await e.FiltrerCommand.ExecuteAsync("recette");
         Assert.NotEmpty(e.Lignes);
@@ -506,9 +510,12 @@ public sealed class PagesTests : IDisposable
         {
             var s = new ScenariosViewModel(api);
             await s.Charger();
+            s.NouvelleHypotheseCommand.Execute(null);
+            (s.Libelle, s.MontantTxt) = ("Travaux", "5");
+            await s.EnregistrerHypotheseCommand.ExecuteAsync(null);
             s.NomScenario = "Été";
             await s.RenommerCommand.ExecuteAsync(null);
-            return (s, "modifié ailleurs", () => s.NomScenario == "Été");
+            return (s, "modifié ailleurs", () => s.NomScenario == "Été" && s.VoletOuvert && s.Libelle == "Travaux");
         }
     }
 }

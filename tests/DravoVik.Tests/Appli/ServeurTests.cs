@@ -155,6 +155,11 @@ public sealed class ServeurTests : IDisposable
 
         await vm.OuvrirLien(Lien("verification"));
         Assert.Equal((T.Err_lien_invalide, true), (vm.Annonce, vm.AnnonceErreur));
+
+        // Une autre erreur de l'API qui remonte jusqu'à l'application est dite, la session reste.
+        Dispatcher.UIThread.Post(() => throw new ApiConflitException(T.Err_version_perimee));
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal((true, T.Err_version_perimee, true), (vm.Connecte, vm.Annonce, vm.AnnonceErreur));
     }
 
     // 5. Une adresse vérifiée invite ; l'invité choisit son mot de passe et rejoint le foyer.
@@ -238,6 +243,12 @@ public sealed class ServeurTests : IDisposable
         var joint = await api.CreerCompte(new NouveauCompte("Compte joint", null!));
         await api.SaisirSolde(joint.Id, new SoldeSaisi(5000m, new DateOnly(2024, 3, 20), joint.Version));
         Assert.Equal(1979m + 5000m, (await api.Previsionnel([])).SoldeDepart);
+
+        // De retour sur l'import, une session perdue arrête le suivi des lectures.
+        import.Envois[0].Etat = "a_lire";
+        await api.Deconnecter();
+        await import.Reprendre();
+        Assert.False(import.Actif);
     }
 
     // 8. Deux fenêtres sur le même compte et la même échéance : le second enregistrement reçoit le
