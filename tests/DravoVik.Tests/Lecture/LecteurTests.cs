@@ -69,10 +69,13 @@ public class LecteurTests
         Assert.Equal(("Perez Gomez, Juan", "281234567890"), (b.Salarie, b.Nss));
     }
 
-    [Fact]
-    public async Task Facture_DonneNumeroDateTiersLignesEtTotaux()
+    [Theory]
+    [InlineData]
+    // A stamp scanned onto the page, whose invisible OCR letters are as wide as the page.
+    [InlineData("~PAGADO 15/03/2024")]
+    public async Task Facture_DonneNumeroDateTiersLignesEtTotaux(params string[] calque)
     {
-        var pdf = Pdf.Ecrire(Pdf.Facture);
+        var pdf = Pdf.Ecrire([.. Pdf.Facture, .. calque]);
 
         var r = await Lecteur.Lire(pdf, "factura.pdf");
 

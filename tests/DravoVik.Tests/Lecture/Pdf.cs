@@ -5,7 +5,8 @@ using UglyToad.PdfPig.Writer;
 namespace DravoVik.Tests.Lecture;
 
 /// <summary>Écrit un PDF d'une page : une rangée par chaîne, de haut en bas ; les cellules séparées par « | »
-/// sont posées aux colonnes 50, 250, 350 et 450.</summary>
+/// sont posées aux colonnes 50, 250, 350 et 450. Une rangée « ~… » est invisible et en lettres larges d'une page,
+/// comme le calque OCR de certains scans.</summary>
 internal static class Pdf
 {
     static readonly double[] Colonnes = [50, 250, 350, 450];
@@ -34,9 +35,11 @@ internal static class Pdf
         var page = builder.AddPage(PageSize.A4);
         for (int i = 0; i < rangees.Length; i++)
         {
-            string[] cellules = rangees[i].Split('|', StringSplitOptions.TrimEntries);
+            bool calque = rangees[i].StartsWith('~');
+            page.SetTextRenderingMode(calque ? TextRenderingMode.Neither : TextRenderingMode.Fill);
+            string[] cellules = rangees[i].TrimStart('~').Split('|', StringSplitOptions.TrimEntries);
             for (int k = 0; k < cellules.Length; k++)
-                if (cellules[k] != "") page.AddText(cellules[k], 10, new PdfPoint(Colonnes[k], 780 - 16 * i), police);
+                if (cellules[k] != "") page.AddText(cellules[k], calque ? 900 : 10, new PdfPoint(Colonnes[k], 780 - 16 * i), police);
         }
         return builder.Build();
     }

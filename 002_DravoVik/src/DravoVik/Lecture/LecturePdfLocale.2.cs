@@ -5,6 +5,7 @@ using static System.Double;
 using static System.StringComparison;
 using static System.Text.RegularExpressions.RegexOptions;
 using static UglyToad.PdfPig.Content.TextOrientation;
+using static UglyToad.PdfPig.Core.TextRenderingMode;
 
 namespace DravoVik.Lecture;
 
@@ -113,7 +114,7 @@ public static partial class LecturePdfLocale
 
             // Seuls les caractères VISIBLES mesurent l'espace: le texte invisible (OCR
             // superposé aux scans) dégénère en boîtes pleine page et tirerait le seuil
-            double lettre = mots.SelectMany(m => m.Letters).Select(l => l.BoundingBox.Width)
+            double lettre = mots.SelectMany(m => m.Letters).Where(l => l.RenderingMode is not (Neither or NeitherClip)).Select(l => l.BoundingBox.Width)
                 .Where(w => w > 0).DefaultIfEmpty(5).Average();
             // Rows are bucketed by bottom edge in steps of 0.7 average letter width. With a 5 pt
             // letter the step is 3.5 pt, so bottom 700 falls in bucket 200. Keys are sorted
