@@ -55,10 +55,10 @@ namespace DravoVik.Lecture
                 var deja = textes.Select(t => ReDejaEncaisse().Match(t)).FirstOrDefault(m => m.Success);
                 if (deja != null) totalTTC = Montant(deja.Groups[1].Value) ?? 0;
             }
-            // A TTC about 100 times the HT, within one VAT amount, means the decimal separator was
-            // lost when reading it, so it is divided by 100: HT 100,00 with TTC read as 12100
-            // gives 121,00 at 21 %.
-            if (totalHT > 0 && totalTTC > 100 * totalHT && TauxUsuels.Any(t => Math.Abs(totalTTC - 100 * totalHT) <= Math.Abs(totalHT * t / 100) + 0.05m))
+            // A TTC above 100 times the HT which, divided by 100, is within one VAT amount of it
+            // means the decimal separator was lost when reading it, so it is divided by 100: HT
+            // 100,00 with TTC read as 12100 gives 121,00 at 21 %.
+            if (totalHT > 0 && totalTTC > 100 * totalHT && TauxUsuels.Any(t => Math.Abs(totalTTC - 100 * totalHT) <= 100 * (Math.Abs(totalHT * t / 100) + 0.05m)))
                 totalTTC /= 100;
             // Un total HT plus élevé que le TTC est forcément le reflet d'une confusion entre
             // les deux colonnes sur des tableaux mal séparés : autant le laisser à zéro pour
