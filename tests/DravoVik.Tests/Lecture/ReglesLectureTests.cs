@@ -51,16 +51,18 @@ public class ReglesLectureTests
     }
 
     [Theory]
-    [InlineData("Telvavel Invest, S.L.", "", "")]
-    [InlineData("", "", "Dravo Consulting; Telvavel Invest")]
-    public void Tiers_EstLeBlocQuiNeNousDesignePas(string nom, string numeroFiscal, string autresNoms)
+    [InlineData("Telvavel Invest, S.L.", "", "", "NIF: B12345674 | | NIF: ESB98765432")]
+    [InlineData("", "", "Dravo Consulting; Telvavel Invest", "NIF: B12345674 | | NIF: ESB98765432")]
+    // A document title below our block ends that block, yet our NIF stays in the rows set apart from the third party.
+    [InlineData("Telvavel Invest, S.L.", "", "", " | | NIF: ESB98765432", " | | Factura", "NIF: B12345674")]
+    public void Tiers_EstLeBlocQuiNeNousDesignePas(string nom, string numeroFiscal, string autresNoms, params string[] nifs)
     {
-        var rangees = Rangees(
+        var rangees = Rangees([
             "Ferretería López S.L. | | Telvavel Invest S.L.",
             "Calle Mayor 3 | | Calle Nueva 1",
             "28013 Madrid | | 03700 Dénia",
-            "NIF: B12345674 | | NIF: ESB98765432",
-            "Total factura | | | 121,00");
+            .. nifs,
+            "Total factura | | | 121,00"]);
         var avant = LecturePdfLocale.Societe;
         try
         {

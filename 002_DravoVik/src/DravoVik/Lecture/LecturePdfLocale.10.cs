@@ -31,5 +31,6 @@ public static partial class LecturePdfLocale
         public bool Destinataire;
         public bool ApresTableau;
         public bool Champ;
+        public bool Ferme;
     }
 }

@@ -200,11 +200,11 @@ public static partial class LecturePdfLocale
                     // colonne — sans quoi une adresse de table d'écriture rapporterait
                     // un faux libellé émetteur.
                     foreach (var b in blocs.Where(b => Math.Abs(b.X - cellule.X) < 15))
-                        b.Derniere = int.MinValue / 2;
+                        b.Ferme = true;
                     continue;
                 }
                 Bloc? bloc = EstLibelleBloc(cellule.Texte) && !champ ? null
-                                : blocs.LastOrDefault(b => Math.Abs(b.X - cellule.X) < 15 && i - b.Derniere <= 2);
+                                : blocs.LastOrDefault(b => !b.Ferme && Math.Abs(b.X - cellule.X) < 15 && i - b.Derniere <= 2);
                 // A line naming us inside someone else's block, where that block already has
                 // content beyond its label, starts a new block, so our details don't mix with the
                 // third party's.
