@@ -67,5 +67,8 @@ public class FichiersBancairesTests
         ];
 
         Assert.Throws<FormatException>(() => Norma43.Lire(fichier));
+        // Movements followed straight by the next account's header never reached their totals.
+        string totauxVides = Ligne(80, (0, "33"), (20, "00000"), (25, "00000000000000"), (39, "00000"), (44, "00000000000000"), (58, "0"), (59, "00000000000000"));
+        Assert.Throws<FormatException>(() => Norma43.Lire([fichier[0], fichier[1], fichier[0], totauxVides]));
     }
 }

@@ -38,10 +38,11 @@ public static partial class Norma43
             switch (l[..2])
             {
                 case "11":
+                    // A new header while the previous account has not reached its 33 totals means
+                    // that account is incomplete, so the file is rejected.
+                    if (compte != null) throw Erreur(numeroLigne, $"le compte {compte} n'a pas de totaux (enregistrement 33)");
                     compte = $"{l[2..6]} {l[6..10]} {l[10..20]}";
                     debut = Date(l[20..26]); fin = Date(l[26..32]);
-                    // A new header drops any movements of a previous account that never reached
-                    // its 33 totals.
                     courants = []; courant = null;
                     break;
                 case "22":
