@@ -75,6 +75,21 @@ public class ReglesLectureTests
     }
 
     [Fact]
+    public void ReleveDeCarte_DonneLaDateDeCargoEtAdmetUnTotalNegatif()
+    {
+        var lecture = ReleveCartePdf.Lire(Rangees(
+            "Tarjeta de empresa",
+            "Fecha de cargo | 05.04.2024 | 7,50-",
+            "OPERACIONES DE LA TARJETA NUMERO 1234 56** **** 9876",
+            "05.03.2024 | COMPRA | SUPERMERCADO | 12,50",
+            "06.03.2024 | 20,00-",
+            "Total Tarjeta -7,50"));
+
+        Assert.Equal([-12.50m, 20m], lecture.Achats.Select(a => a.Montant));
+        Assert.All(lecture.Achats, a => Assert.Equal(new DateTime(2024, 4, 5), a.DateValeur));
+    }
+
+    [Fact]
     public async Task ReleveAuTotalFaux_DonneErreurLecture()
     {
         var pdf = Pdf.Ecrire(

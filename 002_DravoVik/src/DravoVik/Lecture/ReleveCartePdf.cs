@@ -16,10 +16,10 @@ public static partial class ReleveCartePdf
 
     public static ReleveCarte.Lecture Lire(List<LecturePdfLocale.Rangee> rangees)
     {
-        // The statement's value date is the third cell of the first row whose third cell is an
+        // The statement's value date is the second cell of the first row whose third cell is an
         // amount. Every movement gets it unless a later line overrides it.
         var dateValeur = rangees.Select(r => r.Cellules).FirstOrDefault(c => c is [_, _, var d, ..] && ReMontant().IsMatch(d.Texte)) is { } entete
-            ? Date(entete[2].Texte) : null;
+            ? Date(entete[1].Texte) : null;
         var mouvements = new List<MouvementBancaire>();
         int reportes = 0;
         decimal totalEuros = 0, total = 0;
@@ -122,11 +122,11 @@ public static partial class ReleveCartePdf
     static decimal Montant(string texte)
     {
         texte = texte.Trim();
-        // The sign comes after the number, e.g. "12,50-".
+        // The sign comes after the number, e.g. "12,50-", or before it on a total, e.g. "-12,50".
         var negatif = texte.EndsWith('-');
         var valeur = decimal.Parse(
             texte.TrimEnd('-').Replace(".", "").Replace(',', '.'),
-            NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+            NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture);
         return negatif ? -valeur : valeur;
     }
 
