@@ -190,9 +190,9 @@ public static partial class LecturePdfLocale
         foreach (string t in textes)
         {
             Match m = ReMoisAnnee().Match(t.ToLowerInvariant());
-            // The month is matched on its first three letters. The index 0 to 11 gives months 1 to
-            // 12, and the day is always 1.
-            if (m.Success && Mois.FindIndex(x => x.StartsWith(m.Groups[1].Value[..3])) is var i && i >= 0) return new DateTime(int.Parse(m.Groups[2].Value), i % 12 + 1, 1);
+            // The month is matched on its first three letters, "set" (setiembre) read as "sep".
+            // The index 0 to 11 gives months 1 to 12, and the day is always 1.
+            if (m.Success && Mois.FindIndex(x => x.StartsWith(m.Groups[1].Value[..3].Replace("set", "sep"))) is var i && i >= 0) return new DateTime(int.Parse(m.Groups[2].Value), i % 12 + 1, 1);
         }
         // The last resort is the first date found anywhere in the text.
         return ParseFirstOfMonth(textes.Select(PremiereDate).FirstOrDefault(d => d != null));
