@@ -51,16 +51,18 @@ public class ReglesLectureTests
     }
 
     [Theory]
-    [InlineData("Telvavel Invest, S.L.", "", "")]
-    [InlineData("", "", "Dravo Consulting; Telvavel Invest")]
-    public void Tiers_EstLeBlocQuiNeNousDesignePas(string nom, string numeroFiscal, string autresNoms)
+    [InlineData("Telvavel Invest, S.L.", "", "", "NIF: B12345674 | | NIF: ESB98765432")]
+    [InlineData("", "", "Dravo Consulting; Telvavel Invest", "NIF: B12345674 | | NIF: ESB98765432")]
+    // A document title below our block ends that block, yet our NIF stays in the rows set apart from the third party.
+    [InlineData("Telvavel Invest, S.L.", "", "", " | | NIF: ESB98765432", " | | Factura", "NIF: B12345674")]
+    public void Tiers_EstLeBlocQuiNeNousDesignePas(string nom, string numeroFiscal, string autresNoms, params string[] nifs)
     {
-        var rangees = Rangees(
+        var rangees = Rangees([
             "Ferretería López S.L. | | Telvavel Invest S.L.",
             "Calle Mayor 3 | | Calle Nueva 1",
             "28013 Madrid | | 03700 Dénia",
-            "NIF: B12345674 | | NIF: ESB98765432",
-            "Total factura | | | 121,00");
+            .. nifs,
+            "Total factura | | | 121,00"]);
         var avant = LecturePdfLocale.Societe;
         try
         {
@@ -70,6 +72,21 @@ public class ReglesLectureTests
             Assert.Equal(("Ferretería López S.L.", "B12345674", "Calle Mayor 3"), (tiers.Societe, tiers.NumeroFiscal, tiers.Adresse));
         }
         finally { LecturePdfLocale.Societe = avant; }
+    }
+
+    [Fact]
+    public void ReleveDeCarte_DonneLaDateDeCargoEtAdmetUnTotalNegatif()
+    {
+        var lecture = ReleveCartePdf.Lire(Rangees(
+            "Tarjeta de empresa",
+            "Fecha de cargo | 05.04.2024 | 7,50-",
+            "OPERACIONES DE LA TARJETA NUMERO 1234 56** **** 9876",
+            "05.03.2024 | COMPRA | SUPERMERCADO | 12,50",
+            "06.03.2024 | 20,00-",
+            "Total Tarjeta -7,50"));
+
+        Assert.Equal([-12.50m, 20m], lecture.Achats.Select(a => a.Montant));
+        Assert.All(lecture.Achats, a => Assert.Equal(new DateTime(2024, 4, 5), a.DateValeur));
     }
 
     [Fact]
