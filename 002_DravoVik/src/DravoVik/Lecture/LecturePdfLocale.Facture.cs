@@ -31,8 +31,8 @@ namespace DravoVik.Lecture
                 }).Select(MontantDuTotal).DefaultIfEmpty(0).MaxBy(Math.Abs);
             // Two totals agree when they are equal or when the HT times (1 + a usual rate) lands
             // within five cents of the TTC.
-            bool VaAvec(decimal bio, decimal ttc) => bio == ttc
-                || TauxUsuels.Any(t => Math.Abs(bio * (1 + t / 100) - ttc) <= 0.05m);
+            bool VaAvec(decimal ht, decimal ttc) => ht == ttc
+                || TauxUsuels.Any(t => Math.Abs(ht * (1 + t / 100) - ttc) <= 0.05m);
 
             if (totalHT == 0) totalHT = ReadAmountField(ReTotalHT(), false) ?? 0;
             // Un total HT qui ne s'accorde pas au TTC par un taux usuel : on cherche un autre
@@ -85,7 +85,7 @@ namespace DravoVik.Lecture
                     .Select(m => Montant(m.Value) ?? 0).Where(v => v > 0).Distinct().OrderByDescending(v => v).ToList();
                 // Un montant « brut » doit être chiffré au centime (« 64,95 »), un nombre rond
                 // isolé (« 136 » dans un lot de références) ne vaut pas un sous-total.
-                var bio = lignes.Sum(l => l.Quantite * l.PrixUnitaireHT);
+                var htLignes = lignes.Sum(l => l.Quantite * l.PrixUnitaireHT);
                 foreach (var ttc in (lignes.Count > 0 ? montants : montants.Take(3)))
                 {
                     // A gross amount counts only if, at a Spanish rate and rounded to the cent, it
@@ -95,25 +95,25 @@ namespace DravoVik.Lecture
                     // With lines read, their sum must match either the gross or the total within
                     // five cents, so that two unrelated amounts that happen to agree by a rate are
                     // not taken as totals.
-                    if (brut > 0 && (lignes.Count == 0 || Math.Abs(bio - brut) <= 0.05m || Math.Abs(bio - ttc) <= 0.05m)) { (totalTTC, totalHT) = (ttc, brut); break; }
+                    if (brut > 0 && (lignes.Count == 0 || Math.Abs(htLignes - brut) <= 0.05m || Math.Abs(htLignes - ttc) <= 0.05m)) { (totalTTC, totalHT) = (ttc, brut); break; }
                 }
                 // Sinon, un montant dont la TVA, à un taux espagnol lu sur la page, figure aussi
                 // parmi les montants vaut HT, et sa somme avec cette TVA vaut TTC.
                 var montantsTrouves = textes.SelectMany(t => ReMontant().Matches(t)).Select(m => Montant(m.Value)).OfType<decimal>().ToHashSet();
                 if (totalTTC == 0)
-                    foreach (var taux in montants.Take(3))
+                    foreach (var ht in montants.Take(3))
                     {
                         // A rate is tried only if that number itself appears among the amounts on
                         // the page, and the VAT it yields must also appear there within one cent.
-                        var extra = TauxEspagnols.Where(montantsTrouves.Contains).Select(t => Math.Round(taux * t / 100, 2)).FirstOrDefault(c => montants.Any(m => Math.Abs(m - c) <= 0.01m));
+                        var montantTva = TauxEspagnols.Where(montantsTrouves.Contains).Select(t => Math.Round(ht * t / 100, 2)).FirstOrDefault(c => montants.Any(m => Math.Abs(m - c) <= 0.01m));
                         // The reconstructed TTC must reach the largest amount on the page,
                         // otherwise a smaller subtotal would pass for the total.
-                        if (extra > 0 && taux + extra >= montants.Max() - 0.01m) { (totalTTC, totalHT) = (taux + extra, taux); break; }
+                        if (montantTva > 0 && ht + montantTva >= montants.Max() - 0.01m) { (totalTTC, totalHT) = (ht + montantTva, ht); break; }
                     }
             }
 
             // VAT is counted as mentioned only on a VAT line that does not also say it is exempt.
-            var housse = textes.Any(t => ReTva().IsMatch(t) && !ReExonere().IsMatch(t));
+            var tvaMentionnee = textes.Any(t => ReTva().IsMatch(t) && !ReExonere().IsMatch(t));
             var montantsLus = textes.SelectMany(t => ReMontant().Matches(ReMontantCoupe().Replace(t, "$1$2"))).Select(m => Montant(m.Value)).OfType<decimal>().ToList();
             // A single total whose VAT at the read rate appears on the page is really the HT; a
             // larger amount consistent with it then becomes the TTC.
@@ -132,7 +132,7 @@ namespace DravoVik.Lecture
                 // from the rate alone.
                 if (ContainsAmount(brut) && ContainsAmount(totalTTC - brut)) totalHT = brut;
             }
-            if ((totalHT != 0 && totalHT == totalTTC) && housse && tva > 0)
+            if ((totalHT != 0 && totalHT == totalTTC) && tvaMentionnee && tva > 0)
             {
                 // HT égal au TTC alors que la TVA est mentionnée : la TVA incluse au taux lu, si
                 // elle figure sur la pièce, redonne le HT.
@@ -145,34 +145,34 @@ namespace DravoVik.Lecture
                     Montant(m.Value) is { } v && v != totalTTC
                     && (Math.Abs(v - tvaIncluse) <= 0.01m || Math.Abs(v - (totalTTC - tvaIncluse)) <= 0.01m);
             }
-            var taux_lignes = TauxDesLignes(lignes, rangees, totalHT, totalTTC, housse);
-            var moins = taux_lignes.Where(IsSingleUnitTotal).ToList();
+            var lignesAvecTaux = TauxDesLignes(lignes, rangees, totalHT, totalTTC, tvaMentionnee);
+            var moins = lignesAvecTaux.Where(IsSingleUnitTotal).ToList();
             if (moins.Count > 0)
             {
                 // Lines picked out by IsSingleUnitTotal are first removed together; if the sum
                 // still fails, they are tried one at a time, keeping the first removal that makes
                 // the sum match.
-                var autres = taux_lignes.Except(moins).ToList();
-                if (SumMatchesTotals(autres)) taux_lignes = autres;
+                var autres = lignesAvecTaux.Except(moins).ToList();
+                if (SumMatchesTotals(autres)) lignesAvecTaux = autres;
                 else foreach (var aretirer in moins)
                 {
                     // ReferenceEquals keeps equal records distinct, so only this one line is
                     // removed and not every line with the same values.
-                    var candidat = taux_lignes.Where(x => !ReferenceEquals(x, aretirer)).ToList();
-                    if (SumMatchesTotals(candidat)) { taux_lignes = candidat; break; }
+                    var candidat = lignesAvecTaux.Where(x => !ReferenceEquals(x, aretirer)).ToList();
+                    if (SumMatchesTotals(candidat)) { lignesAvecTaux = candidat; break; }
                 }
             }
 
-            if (taux_lignes.Count > 0 && totalHT != 0)
+            if (lignesAvecTaux.Count > 0 && totalHT != 0)
             {
-                var ecartRemise = taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT) - totalHT;
+                var ecartRemise = lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT) - totalHT;
                 // Lines exceeding the HT by more than two cents point to a discount row; it is
                 // added as one negative line at the first line's rate.
                 if (ecartRemise > 0.02m)
                 {
                     var remise = rangees.FirstOrDefault(IsDiscountRow);
                     if (remise != null)
-                        taux_lignes = [.. taux_lignes, new LignePdf(remise.Cellules[0].Texte.Trim(' ', '(', ')'), 1, -Math.Abs(Montant(remise.Cellules[^1].Texte)!.Value), taux_lignes[0].TauxTva)];
+                        lignesAvecTaux = [.. lignesAvecTaux, new LignePdf(remise.Cellules[0].Texte.Trim(' ', '(', ')'), 1, -Math.Abs(Montant(remise.Cellules[^1].Texte)!.Value), lignesAvecTaux[0].TauxTva)];
                 }
 
                 bool IsDiscountRow(Rangee r) =>
@@ -180,77 +180,77 @@ namespace DravoVik.Lecture
                     && Montant(r.Cellules[^1].Texte) is { } v
                     && Math.Abs(Math.Abs(v) - ecartRemise) <= 0.02m;
             }
-            decimal ajusterRetenue = 0;
-            if (taux_lignes.Count > 0 && totalTTC > 0)
+            decimal retenueIrpf = 0;
+            if (lignesAvecTaux.Count > 0 && totalTTC > 0)
             {
                 var retenue = textes.Select(t => ReRetenueIrpf().Match(t)).FirstOrDefault(m => m.Success);
                 // Only a rate strictly between 0 and 30 is taken as a withholding.
                 if (retenue != null && Montant(retenue.Groups[1].Value) is { } pourcent && pourcent > 0 && pourcent < 30)
                 {
-                    var brut = Math.Round(taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT) * pourcent / 100, 2);
-                    decimal attendu = taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100));
+                    var brut = Math.Round(lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT) * pourcent / 100, 2);
+                    decimal attendu = lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100));
                     // The withholding is kept only if lines with VAT, minus the withholding, give
                     // the TTC within five cents: lines of 100,00 at 21 % with 15 % withheld give
                     // 121,00 − 15,00 = 106,00.
-                    if (Math.Abs(attendu - brut - totalTTC) <= 0.05m) ajusterRetenue = brut;
+                    if (Math.Abs(attendu - brut - totalTTC) <= 0.05m) retenueIrpf = brut;
                 }
             }
 
             var conditions = Valeur(rangees, ReLibelleConditions(), t => t.Any(char.IsLetter) ? t : null) ?? "";
             var iban = textes.Select(t => ReIban().Match(t)).FirstOrDefault(m => m.Success);
             if (iban != null) conditions = (conditions + "\nIBAN : " + iban.Value).Trim();
-            var totalLignes = taux_lignes.Sum(l => Math.Round(l.Quantite * l.PrixUnitaireHT, 2));
+            var totalLignes = lignesAvecTaux.Sum(l => Math.Round(l.Quantite * l.PrixUnitaireHT, 2));
             // With an HT, lines that miss it by more than five cents while the HT differs from the
             // TTC are taken as priced with tax; without an HT, lines that fail to reach the TTC
             // once VAT is added are.
             var lignesEnTtc = totalHT != 0
                 ? totalHT != totalTTC && Math.Abs(totalLignes - totalHT) > 0.05m
-                : housse && taux_lignes.Any(l => l.TauxTva > 0)
-                    && Math.Abs(taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)) - totalTTC) > 0.05m;
+                : tvaMentionnee && lignesAvecTaux.Any(l => l.TauxTva > 0)
+                    && Math.Abs(lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)) - totalTTC) > 0.05m;
             // Prices with tax are turned back into prices without tax at each line's own rate,
             // keeping six decimals so that quantity × price still meets the total.
-            if (taux_lignes.Count > 0 && totalTTC != 0 && Math.Abs(totalLignes - totalTTC) <= 0.05m && lignesEnTtc)
-                taux_lignes = [.. taux_lignes.Select(l => l with { PrixUnitaireHT = Math.Round(l.PrixUnitaireHT / (1 + l.TauxTva / 100), 6) })];
+            if (lignesAvecTaux.Count > 0 && totalTTC != 0 && Math.Abs(totalLignes - totalTTC) <= 0.05m && lignesEnTtc)
+                lignesAvecTaux = [.. lignesAvecTaux.Select(l => l with { PrixUnitaireHT = Math.Round(l.PrixUnitaireHT / (1 + l.TauxTva / 100), 6) })];
             // Lignes toutes négatives alors que le total est positif : relevées à tort, on les
             // ôte plutôt que de gâcher la facture.
-            if (taux_lignes.Count > 0 && totalTTC > 0 && taux_lignes.All(l => l.Quantite * l.PrixUnitaireHT < 0)) taux_lignes = [];
+            if (lignesAvecTaux.Count > 0 && totalTTC > 0 && lignesAvecTaux.All(l => l.Quantite * l.PrixUnitaireHT < 0)) lignesAvecTaux = [];
             HashSet<decimal> montantsPage = [.. montantsLus];
-            var tauxUp = TauxUsuels.Where(PageHasVatAmount).Cast<decimal?>().FirstOrDefault();
-            var taxeLocale = !housse && textes.Any(t => ReImpotLocal().IsMatch(t));
-            var tauxLus = tauxUp is not null || taxeLocale || TauxUsuels.Any(t => montantsPage.Contains(t));
+            var tauxPage = TauxUsuels.Where(PageHasVatAmount).Cast<decimal?>().FirstOrDefault();
+            var taxeLocale = !tvaMentionnee && textes.Any(t => ReImpotLocal().IsMatch(t));
+            var tauxLus = tauxPage is not null || taxeLocale || TauxUsuels.Any(t => montantsPage.Contains(t));
             // Once rates are known from the page, lines more than 10 % away from the TTC are
             // dropped in favour of a single summary line further down.
-            if (taux_lignes.Count > 0 && totalTTC != 0 && tauxLus
-                && Math.Abs(taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)) - totalTTC) > Math.Abs(totalTTC) * 0.10m)
-                taux_lignes = [];
+            if (lignesAvecTaux.Count > 0 && totalTTC != 0 && tauxLus
+                && Math.Abs(lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)) - totalTTC) > Math.Abs(totalTTC) * 0.10m)
+                lignesAvecTaux = [];
 
-            if (taux_lignes.Count > 0 && tauxLus && totalTTC != 0)
+            if (lignesAvecTaux.Count > 0 && tauxLus && totalTTC != 0)
             {
-                var reste = Math.Round(totalTTC - taux_lignes.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)), 2);
+                var reste = Math.Round(totalTTC - lignesAvecTaux.Sum(l => l.Quantite * l.PrixUnitaireHT * (1 + l.TauxTva / 100)), 2);
                 if (Math.Abs(reste) > 0.05m)
                 {
                     // The difference line takes the one rate shared by all lines; otherwise the
                     // rate found on the page, and failing that the rate of the largest line.
-                    var avant = taux_lignes.Select(l => l.TauxTva).Distinct().Count() == 1 ? taux_lignes[0].TauxTva : tauxUp ?? taux_lignes.MaxBy(l => Math.Abs(l.Quantite * l.PrixUnitaireHT))!.TauxTva;
+                    var tauxEcart = lignesAvecTaux.Select(l => l.TauxTva).Distinct().Count() == 1 ? lignesAvecTaux[0].TauxTva : tauxPage ?? lignesAvecTaux.MaxBy(l => Math.Abs(l.Quantite * l.PrixUnitaireHT))!.TauxTva;
                     // The remainder is divided back to a price without tax, so that with VAT added
                     // the lines meet the TTC to the cent.
-                    taux_lignes = [.. taux_lignes, new LignePdf(LibelleEcart, 1, Math.Round(reste / (1 + avant / 100), 2), avant)];
+                    lignesAvecTaux = [.. lignesAvecTaux, new LignePdf(LibelleEcart, 1, Math.Round(reste / (1 + tauxEcart / 100), 2), tauxEcart)];
                 }
             }
-            if (taux_lignes.Count == 0 && (totalHT != 0 || totalTTC != 0))
+            if (lignesAvecTaux.Count == 0 && (totalHT != 0 || totalTTC != 0))
             {
-                var jusqueLa = totalHT != 0 && (totalTTC == 0 || totalTTC == totalHT || TauxUsuels.Any(IsRateWithinTolerance));
+                var htRetenu = totalHT != 0 && (totalTTC == 0 || totalTTC == totalHT || TauxUsuels.Any(IsRateWithinTolerance));
                 // HT retenu tel quel s'il est seul, égal au TTC ou accordé à un taux usuel ;
                 // sinon le HT se déduit du TTC au taux relevé.
-                var taux = jusqueLa && totalTTC != 0 ? (totalTTC == totalHT ? 0 : TauxUsuels.MinBy(t => Math.Abs(t - tva)))
-                    : tauxUp ?? (taxeLocale ? 0 : tva);
-                var ht = jusqueLa ? totalHT : Math.Round(totalTTC / (1 + taux / 100), 2);
-                taux_lignes = [new(LibelleSynthese, 1, ht, taux)];
+                var taux = htRetenu && totalTTC != 0 ? (totalTTC == totalHT ? 0 : TauxUsuels.MinBy(t => Math.Abs(t - tva)))
+                    : tauxPage ?? (taxeLocale ? 0 : tva);
+                var ht = htRetenu ? totalHT : Math.Round(totalTTC / (1 + taux / 100), 2);
+                lignesAvecTaux = [new(LibelleSynthese, 1, ht, taux)];
                 // When the HT and TTC fit a usual rate only with something left over, that
                 // leftover becomes a separate line with no VAT.
                 if (totalHT > 0 && totalTTC > 0 && TauxUsuels.Select(ComputeVatPair)
                     .FirstOrDefault(IsPlausibleVatAmount) is var (tauxReconstitue, reliquat) && reliquat > 0)
-                    taux_lignes = [new(LibelleSynthese, 1, totalHT, tauxReconstitue), new("Frais sans TVA (suplidos)", 1, reliquat, 0)];
+                    lignesAvecTaux = [new(LibelleSynthese, 1, totalHT, tauxReconstitue), new("Frais sans TVA (suplidos)", 1, reliquat, 0)];
             }
             if (totalTTC > 0)
             {
@@ -262,7 +262,7 @@ namespace DravoVik.Lecture
                     // total never drops to zero or below.
                     if (montant > 0 && montant < totalTTC)
                     {
-                        taux_lignes = [.. taux_lignes, new LignePdf("Financiado por Amazon", 1, -montant, 0)];
+                        lignesAvecTaux = [.. lignesAvecTaux, new LignePdf("Financiado por Amazon", 1, -montant, 0)];
                         totalTTC -= montant;
                     }
                 }
@@ -304,13 +304,13 @@ namespace DravoVik.Lecture
                 textes.Select(t => ReObjet().Match(t)).FirstOrDefault(m => m.Success)?.Groups[1].Value.Trim() ?? "",
                 conditions,
                 Tiers(rangees),
-                taux_lignes,
+                lignesAvecTaux,
                 totalHT,
                 totalTTC,
                 especes,
                 Devise(textes),
                 "",
-                ajusterRetenue);
+                retenueIrpf);
 
             // Le montant à côté du libellé dans les rangées ; null sans montant.
             decimal? ReadAmountField(Regex libelle, bool dernier) => MontantApres(rangees, libelle, dernier) is var v && v != 0 ? v : null;
