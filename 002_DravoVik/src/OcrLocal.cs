@@ -64,11 +64,11 @@ public static partial class OcrLocal
         {
             var options = agrandi ? new[] { "--oversample", "300" } : Array.Empty<string>();
             // Mode 11 is Tesseract's sparse-text page segmentation.
-            var epars_opts = epars ? new[] { "--tesseract-pagesegmode", "11" } : Array.Empty<string>();
+            var optionsEpars = epars ? new[] { "--tesseract-pagesegmode", "11" } : Array.Empty<string>();
             var args = new List<string> { "-q", "--force-ocr", "--rotate-pages", "--deskew" };
             args.AddRange(new[] { "--pdf-renderer", "sandwich", "--output-type", "pdf" });
             args.AddRange(options);
-            args.AddRange(epars_opts);
+            args.AddRange(optionsEpars);
             args.Add("-l");
             args.Add(await Langues());
             // The input and output paths must come last, after every option.

@@ -41,14 +41,14 @@ public static partial class LecturePdfLocale
         internal bool IsUnflaggedNumber((decimal, int) x) => !nombres[x.Item2].Item2;
     }
 
-    private sealed record CandidatePair<T1, T2>(T1 First2, T2 Second);
+    private sealed record CandidatePair<T1, T2>(T1 First, T2 Second);
 
     private sealed class NeighbourPairFilter
     {
         public CandidatePair<(decimal, bool, int), (decimal, bool, int)> Pair = null!;
 
         internal bool IsOutsidePair((decimal, bool, int) x) =>
-            x.Item3 != Pair.First2.Item3 && x.Item3 != Pair.Second.Item3;
+            x.Item3 != Pair.First.Item3 && x.Item3 != Pair.Second.Item3;
     }
 
     private sealed class AliexpressState

@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Text.RegularExpressions;
-using g = System.Globalization.CultureInfo;
 using static System.Double;
 using static System.StringComparison;
 using static System.Text.RegularExpressions.RegexOptions;
@@ -244,7 +243,7 @@ public static partial class LecturePdfLocale
         var montant = t.Select(x => Regex.Match(x, @"^Importe\s+(-?)\s*(\d[\d.]*,\d{2})\s*euros", RegexOptions.IgnoreCase)).FirstOrDefault(m => m.Success);
         var date = t.Select(x => Regex.Match(x, @"^Fecha\s+(\d{2}/\d{2}/\d{4})")).FirstOrDefault(m => m.Success);
         if (montant is null || date is null || Montant(montant.Groups[2].Value) is not { } m ||
-            !DateTime.TryParseExact(date.Groups[1].Value, "dd/MM/yyyy", g.InvariantCulture, 0, out var d)) return null;
+            !DateTime.TryParseExact(date.Groups[1].Value, "dd/MM/yyyy", CultureInfo.InvariantCulture, 0, out var d)) return null;
         // A leading "-" on the Importe row makes the movement negative.
         return (d, montant.Groups[1].Value == "-" ? -m : m);
     }
@@ -276,7 +275,7 @@ public static partial class LecturePdfLocale
         var periodo = FindLabeledValue(@"Per[ií]odo", @"[1-4][TP]|0A|0[1-9]|1[0-2]", ref bloc);
         var presen = Regex.Match(pdf, @"Presentación realizada el:\s*(\d{2}-\d{2}-\d{4})");
         DateTime? fecha = presen is { Success: true }
-            && DateTime.TryParseExact(presen.Groups[1].Value, "dd-MM-yyyy", g.InvariantCulture, 0, out var f)
+            && DateTime.TryParseExact(presen.Groups[1].Value, "dd-MM-yyyy", CultureInfo.InvariantCulture, 0, out var f)
             ? f
             : null;
         decimal? resultado = null;
@@ -327,11 +326,11 @@ public static partial class LecturePdfLocale
             // A "dd-mm-yy" date at the start of any row takes priority over a "Date dd/mm/yyyy"
             // row.
             if (t.Select(x => Regex.Match(x, @"^(\d{2}-\d{2}-\d{2})\b")).FirstOrDefault(x => x.Success) is { Success: true }
-                m && DateTime.TryParseExact(m.Groups[1].Value, "dd-MM-yy", g.InvariantCulture, 0, out var iso))
-                return iso;
+                m && DateTime.TryParseExact(m.Groups[1].Value, "dd-MM-yy", CultureInfo.InvariantCulture, 0, out var courte))
+                return courte;
             if (Regex.Match(Apres("Date "), @"^\d{2}/\d{2}/\d{4}$") is not { Success: true } m2 ||
-                !DateTime.TryParseExact(m2.Value, "dd/MM/yyyy", g.InvariantCulture, 0, out var luxSep)) return null;
-            return luxSep;
+                !DateTime.TryParseExact(m2.Value, "dd/MM/yyyy", CultureInfo.InvariantCulture, 0, out var longue)) return null;
+            return longue;
         }
 
         // The layouts are checked in order, and the first header found decides how the order is

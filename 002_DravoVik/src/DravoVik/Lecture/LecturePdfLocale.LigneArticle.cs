@@ -25,7 +25,7 @@ public static partial class LecturePdfLocale
 
         List<(decimal Montant, bool Pourcentage)> nombres = [];
         bool quantiteDejaSeparee = false;
-        bool montantsFranca = true;
+        bool montantsFrancs = true;
         int i = r.Cellules.Count - 1;
         for (; i >= 0; i--) {
             string s = r.Cellules[i].Texte.Replace("€", "").Replace("EUR", "").Trim();
@@ -59,7 +59,7 @@ public static partial class LecturePdfLocale
                         // amounts as not plain euro values.
                         if (morceaux is not null && morceaux.Length > 1 && morceaux.All(p => p.All(char.IsDigit) && Montant(p) is decimal mp && mp <= 100)) {
                             nombres.InsertRange(0, morceaux.Select(p => (Montant(p)!.Value, false)));
-                            montantsFranca = false;
+                            montantsFrancs = false;
                             continue;
                         }
                     }
@@ -74,7 +74,7 @@ public static partial class LecturePdfLocale
 
                     nombres.Insert(0, (val, s.EndsWith('%')));
                     if (!s.EndsWith('%')) {
-                        montantsFranca &= ReCentimes().IsMatch(s);
+                        montantsFrancs &= ReCentimes().IsMatch(s);
                     }
                 }
             }
@@ -116,7 +116,7 @@ public static partial class LecturePdfLocale
 
         // Two amounts in known columns: unit price and line total. The quantity is taken from the
         // description only if it reconciles with them.
-        if (nombres.Count == 2 && colonnesDejaConnues && montantsFranca) {
+        if (nombres.Count == 2 && colonnesDejaConnues && montantsFrancs) {
             if (!nombres.Any(n => n.Pourcentage) && nombres[1].Montant != 0) {
                 decimal pu = nombres[0].Montant, montant = nombres[1].Montant;
                 Match vq = ReQuantiteDebut().Match(texte);
@@ -130,7 +130,7 @@ public static partial class LecturePdfLocale
             }
         }
 
-        if (nombres.Count == 1 && colonnesDejaConnues && montantsFranca && !nombres[0].Pourcentage && nombres[0].Montant != 0) {
+        if (nombres.Count == 1 && colonnesDejaConnues && montantsFrancs && !nombres[0].Pourcentage && nombres[0].Montant != 0) {
             decimal montant = nombres[0].Montant;
             Match vqD = ReQuantiteDebut().Match(texte);
             if (vqD is { Success: true } && Montant(vqD.Groups[1].Value) is decimal qtD) {

@@ -124,7 +124,7 @@ public static partial class LecturePdfLocale
         if (debut < 0) debut = rangees.FindLastIndex(r => RePaiementCarte().IsMatch(r.Texte));
         if (debut < 0) return [];
         var articles = new List<(string Nom, decimal Total, int? Quantite)>();
-        var en_cours = new List<string>(); // Texte des rangées du nom de l'article en cours
+        var enCours = new List<string>(); // Texte des rangées du nom de l'article en cours
         foreach (var rangee in rangees.Skip(debut + 1))
         {
             // The article zone ends at the marketplace notice. Rows after it never produce
@@ -135,15 +135,15 @@ public static partial class LecturePdfLocale
             {
                 var total = colonnes[^2];
                 var quantite = colonnes[^1];
-                if (ReFoisQuantite().Match(quantite.Texte.Trim()) is { Success: true } quantite_numero &&
+                if (ReFoisQuantite().Match(quantite.Texte.Trim()) is { Success: true } quantiteNumero &&
                     Montant(total.Texte.Replace("€", "").Trim()) is { } montant && montant > 0)
                 {
                     // The name is the text of the rows gathered since the previous article, so the
                     // rows above an amount row belong to that article. Text after the last amount
                     // row is dropped.
-                    articles.Add((string.Join("\n", en_cours),
-                        montant, int.TryParse(quantite_numero.Groups[1].Value, out var q) && q > 0 ? q : null));
-                    en_cours.Clear();
+                    articles.Add((string.Join("\n", enCours),
+                        montant, int.TryParse(quantiteNumero.Groups[1].Value, out var q) && q > 0 ? q : null));
+                    enCours.Clear();
                     continue;
                 }
             }
@@ -151,7 +151,7 @@ public static partial class LecturePdfLocale
             // the next article's name.
             if (rangee.Texte.TrimEnd().EndsWith("Store", StringComparison.OrdinalIgnoreCase)) continue;
             var nom = string.Join(" ", rangee.Cellules.Select(c => c.Texte.Trim()).Where(c => c.Length > 2));
-            if (nom.Length > 0) en_cours.Add(nom);
+            if (nom.Length > 0) enCours.Add(nom);
         }
         if (articles.Count == 0) return [];
         var lignes = articles.Select(a => ArticleAliexpress(a.Nom, a.Total, a.Quantite, tva)).ToList();
@@ -264,12 +264,12 @@ public static partial class LecturePdfLocale
         var (debut, fin) = ZoneTableau(rangees);
         if (debut < 0) return rangees;
         var premiere = DebutDonnees(rangees, debut, fin);
-        var premier_montant = Enumerable.Range(premiere, Math.Max(0, fin - premiere))
+        var premierMontant = Enumerable.Range(premiere, Math.Max(0, fin - premiere))
             .FirstOrDefault(i => rangees[i].Cellules.Any(EstMontant), -1);
         // If the first amount row has no letters and nothing with letters comes before it, the
         // amounts are on separate rows by layout, and nothing is joined.
-        if (premier_montant >= 0 && !rangees[premier_montant].Texte.Any(char.IsLetter) &&
-            !Enumerable.Range(premiere, premier_montant - premiere).Any(i => rangees[i].Texte.Any(char.IsLetter)))
+        if (premierMontant >= 0 && !rangees[premierMontant].Texte.Any(char.IsLetter) &&
+            !Enumerable.Range(premiere, premierMontant - premiere).Any(i => rangees[i].Texte.Any(char.IsLetter)))
             return rangees;
         var resultat = rangees.ToList();
         for (var i = premiere + 1; i < fin; i++)

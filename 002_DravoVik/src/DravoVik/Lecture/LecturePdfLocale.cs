@@ -155,7 +155,7 @@ public static partial class LecturePdfLocale
         string chiffres = new(chaine.Where(char.IsDigit).ToArray());
         // Keeps only the digits and reads the last two as cents, so a dropped decimal comma is
         // restored. For example, "264660" becomes 2646.60.
-        decimal ocr = decimal.TryParse(chiffres, out decimal troid) ? troid / 100 : 0;
+        decimal ocr = decimal.TryParse(chiffres, out decimal nombre) ? nombre / 100 : 0;
         if (vraisemblable(ocr)) return (ocr, false);
         if (baseCotisation <= 0) return (0, false);                               // sans la base, pas de solution fiable
         decimal attendu = brut + baseCotisation * TauxPatronal;

@@ -48,7 +48,7 @@ public static partial class ReleveCarte
             string complement = brute.Substring(146, 25).Trim();
             achats.Add(new MouvementBancaire
             {
-                Compte = "Carte bancaire", Date = dateAchat, DateValeur = dateComptable, Montant = montant,
+                Compte = MouvementBancaire.CompteCarte, Date = dateAchat, DateValeur = dateComptable, Montant = montant,
                 Libelle = commercant + (complement == "" ? "" : " (" + complement + ")") + " ••" + brute.Substring(54, 4),
                 Reference = reference,
                 Cle = $"CB|{reference}|{dateAchat:yyyyMMdd}|{montant.ToString(CultureInfo.InvariantCulture)}"

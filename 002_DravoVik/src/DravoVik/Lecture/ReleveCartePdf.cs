@@ -21,7 +21,7 @@ public static partial class ReleveCartePdf
         var dateValeur = rangees.Select(r => r.Cellules).FirstOrDefault(c => c is [_, _, var d, ..] && ReMontant().IsMatch(d.Texte)) is { } entete
             ? Date(entete[1].Texte) : null;
         var mouvements = new List<MouvementBancaire>();
-        int reportes = 0;
+        int paiements = 0;
         decimal totalEuros = 0, total = 0;
         string? carte = null;
         MouvementBancaire? courant = null;
@@ -88,22 +88,22 @@ public static partial class ReleveCartePdf
             // counted in the result.
             if (nature.StartsWith("AVANCE DE PAGO", StringComparison.OrdinalIgnoreCase))
             {
-                reportes++;
+                paiements++;
                 courant = null;
                 continue;
             }
             // Les cellules entre la nature et le montant complètent le libellé.
             var description = string.Join(" ", cellules.Skip(2).SkipLast(1).Select(x => NormalizeTexte(x.Texte)));
             // A charge on the card is an outflow, so the sign is flipped.
-            var sans = -montantEuros;
+            var montantSigne = -montantEuros;
             // The key is card, date and signed amount. The counter below numbers identical
             // operations so each one gets its own key: 1, 2, and so on.
-            var cleBase = $"CB|{carte}|{date:yyyyMMdd}|{sans.ToString(CultureInfo.InvariantCulture)}";
+            var cleBase = $"CB|{carte}|{date:yyyyMMdd}|{montantSigne.ToString(CultureInfo.InvariantCulture)}";
             cles[cleBase] = cles.GetValueOrDefault(cleBase) + 1;
             mouvements.Add(courant = new MouvementBancaire
             {
-                Compte = "Carte bancaire", Date = date, DateValeur = dateValeur,
-                Montant = sans,
+                Compte = MouvementBancaire.CompteCarte, Date = date, DateValeur = dateValeur,
+                Montant = montantSigne,
                 Libelle = nature + (description == "" ? "" : " (" + description + ")") + " ••" + carte,
                 Cle = cleBase + "|" + cles[cleBase], Reference = "",
             });
@@ -114,9 +114,9 @@ public static partial class ReleveCartePdf
             }
         }
         // A file with neither movements nor advance payments is rejected.
-        if (mouvements.Count == 0 && reportes == 0)
+        if (mouvements.Count == 0 && paiements == 0)
             throw new FormatException(Textes.Ban_AucunCompte);
-        return new ReleveCarte.Lecture(mouvements, reportes);
+        return new ReleveCarte.Lecture(mouvements, paiements);
     }
 
     static decimal Montant(string texte)

@@ -77,14 +77,14 @@ public static class Recurrents
         foreach (var g in Enumerable.Range(0, l.Count).Where(i => l[i].Montant != 0m)
             .GroupBy(i => Math.Abs(l[i].Montant)))          // même montant
         {
-            var sorties = g.Where(i => l[i].Montant > 0m).ToList();
-            var entrees = g.Where(i => l[i].Montant < 0m).ToList();
-            foreach (var d in entrees)                      // chaque débit, avec le crédit le plus proche en date
+            var credits = g.Where(i => l[i].Montant > 0m).ToList();
+            var debits = g.Where(i => l[i].Montant < 0m).ToList();
+            foreach (var d in debits)                      // chaque débit, avec le crédit le plus proche en date
             {
                 // Only an unused positive amount on another account within JoursVirement days
                 // qualifies. The nearest date wins, so a -200 on the 5th pairs with a +200 on the
                 // 6th rather than one on the 8th.
-                var k = sorties.Where(k => !pris[k] && l[k].CompteId != l[d].CompteId &&
+                var k = credits.Where(k => !pris[k] && l[k].CompteId != l[d].CompteId &&
                         Math.Abs(l[k].Date.DayNumber - l[d].Date.DayNumber) <= JoursVirement)
                     .OrderBy(k => Math.Abs(l[k].Date.DayNumber - l[d].Date.DayNumber)).Cast<int?>().FirstOrDefault();
                 // Both sides are marked, so neither can pair again and both leave the history. A
@@ -154,7 +154,7 @@ public static class Recurrents
         IEnumerable<string> exclues, DateOnly aujourdhui)
     {
         // OfType drops null entries from the exclusion list.
-        var a_exclure = exclues.OfType<string>().ToHashSet();   // clés déjà sur la liste
+        var aExclure = exclues.OfType<string>().ToHashSet();   // clés déjà sur la liste
         // The lower bound is exclusive. With aujourdhui 2027-01-15 the period is 2026-07-16 to
         // 2027-01-15, so a movement on 2026-05-10 is not counted.
         var depuis = aujourdhui.AddMonths(-MoisObserves);  // six mois observés
@@ -166,7 +166,7 @@ public static class Recurrents
         {
             // An empty key means the label was only digits. Labels above MaxParLibelle are skipped
             // without being examined.
-            if (g.Key == "" || a_exclure.Contains(g.Key) || g.Count() > MaxParLibelle) continue;
+            if (g.Key == "" || aExclure.Contains(g.Key) || g.Count() > MaxParLibelle) continue;
             var serie = PlusLongueSuite(g.OrderBy(m => m.Date).ToList());
             if (serie.Count < MinimumOccurrences) continue;
             // The suggestion takes the label text, amount and account of the last movement in the
@@ -178,10 +178,10 @@ public static class Recurrents
                 .OrderByDescending(g => g.Count()).ThenByDescending(g => g.Max(m => m.Date)).First().Key;
             // Starting from the first day of the month makes AddMonths move one whole month,
             // whatever the day of the last movement.
-            var echéanceMoisSuivant = Calcul.Premier(dernier.Date).AddMonths(1);
+            var echeanceMoisSuivant = Calcul.Premier(dernier.Date).AddMonths(1);
             suggestions.Add(new SuggestionDto(g.Key, dernier.Libelle, dernier.Montant, jour,
-                new DateOnly(echéanceMoisSuivant.Year, echéanceMoisSuivant.Month,
-                    Math.Min(jour, DateTime.DaysInMonth(echéanceMoisSuivant.Year, echéanceMoisSuivant.Month))),
+                new DateOnly(echeanceMoisSuivant.Year, echeanceMoisSuivant.Month,
+                    Math.Min(jour, DateTime.DaysInMonth(echeanceMoisSuivant.Year, echeanceMoisSuivant.Month))),
                 dernier.CompteId, serie.Count));
         }
         // The order is by label under the current culture, ignoring case, so it can differ between
