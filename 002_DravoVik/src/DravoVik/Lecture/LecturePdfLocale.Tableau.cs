@@ -82,7 +82,7 @@ public static partial class LecturePdfLocale
                 var m = Montant(c.Texte.Replace("€", "").Trim().TrimEnd('%').Trim());
                 if (m != null) return m;
                 var pourcent = RePourcent().Match(c.Texte);
-                return pourcent.Success ? Montant(pourcent.Groups[1].Value) : (decimal?)null;
+                return pourcent.Success ? Montant(pourcent.Groups[1].Value) : null;
             }).ToList();
             // Each candidate is a usual rate t, a base b larger than t, and a third cell v smaller
             // than b with v ≈ b × t / 100. Example: 20, 150.00 and 30.00 gives a base of 150.00 at

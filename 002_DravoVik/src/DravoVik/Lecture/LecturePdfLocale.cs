@@ -94,7 +94,7 @@ public static partial class LecturePdfLocale
         string? anciennete = Valeur(rangees, ReAnciennete(), PremiereDate);
         return new DonneesBulletin(Periode(rangees, textes), brut, retenues, irpf, net, patronales, string.Join("\n", textes),
             NomSalarie(nom), dni, affiliation,
-            DateTime.TryParse(anciennete, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime debut) ? (DateTime?)debut : null,
+            DateTime.TryParse(anciennete, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime debut) ? debut : null,
             coutEmpresa, textes.Any(t => RePagaExtra().IsMatch(t)), coutReconstitue);
     }
 
@@ -180,7 +180,7 @@ public static partial class LecturePdfLocale
     /// <summary>Base de cotisation : montant de la rangée « Total » en marge gauche.</summary>
     private static decimal BaseCotisation(List<Rangee> rangees) =>
         rangees.Where(r => r.Cellules.Count >= 2 && r.Cellules[0].X < 60 && r.Cellules[0].Texte.Trim() == "Total")
-               .Select(r => (decimal?)Montant(r.Cellules[1].Texte)).FirstOrDefault(v => v > 0) ?? 0;
+               .Select(r => Montant(r.Cellules[1].Texte)).FirstOrDefault(v => v > 0) ?? 0;
 
     private static DateTime? Periode(List<Rangee> rangees, List<string> textes)
     {
