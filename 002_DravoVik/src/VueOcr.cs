@@ -10,7 +10,7 @@ public partial class VueOcr
     /// Matches "ES", two digits, then exactly five single-space-separated groups of four digits.
     /// </summary>
     [GeneratedRegex(@"ES\d\d(?: \d{4}){5}")]
-    private static partial Regex FontCompter();
+    private static partial Regex IbanEspagnol();
     [GeneratedRegex(@"\s{2,}")]
     private static partial Regex EspacesMultiples();
     [GeneratedRegex(@"telvavel\s+invest\s*,?\s*s\.?\s?l\.?", RegexOptions.IgnoreCase)]

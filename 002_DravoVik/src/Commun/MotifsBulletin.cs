@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 
 namespace Commun;
 
-public static partial class Program
+public static partial class MotifsBulletin
 {
     /// <summary>
     /// Any one alternative is enough for a match. The bare word "brut" needs word boundaries so it
