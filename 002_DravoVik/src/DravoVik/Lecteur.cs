@@ -69,8 +69,7 @@ public static partial class Lecteur {
 
         var d = LecturePdfLocale.Analyser(rangees);
         // These two designations mark placeholder lines, so the result is flagged incomplete.
-        bool incomplete = d.Lignes.Any(l => l.Designation is "Montant de la facture (détail non lu automatiquement)"
-            or "Écart avec le total de la facture (ligne non lue ou remise)");
+        bool incomplete = d.Lignes.Any(l => l.Designation is LibelleSynthese or LibelleEcart);
         // An invoice with no number read is classed as a ticket.
         return new ResultatLecture(d.Numero == "" ? TypeDocument.Ticket : TypeDocument.Facture, d, null,
             null, [], incomplete);
