@@ -39,8 +39,7 @@ namespace DravoVik.Lecture
             // montant HT qui, lui, s'y accorde.
             if (totalTTC != 0 && totalHT != 0 && !VaAvec(totalHT, totalTTC))
             {
-                decimal? bis = ReadAmountField(ReTotalHT(), true);
-                if (bis is { } b && VaAvec(b, totalTTC)) totalHT = b;
+                if (ReadAmountField(ReTotalHT(), true) is { } b && VaAvec(b, totalTTC)) totalHT = b;
             }
 
             if (totalTTC == 0) totalTTC = ReadAmountField(ReTotalTTC(), true) ?? ReadAmountField(ReTotalSeul(), true) ?? 0;

@@ -77,8 +77,7 @@ public static partial class ReleveCartePdf
             }
             // Une dépense : date de séance en première cellule, montant en dernière.
             if (cellules.Count < 2) continue;
-            var seance = Date(cellules[0].Texte);
-            if (seance is not { } date || !ReMontant().IsMatch(cellules[^1].Texte)) continue;
+            if (Date(cellules[0].Texte) is not { } date || !ReMontant().IsMatch(cellules[^1].Texte)) continue;
             var montantEuros = courantEuros = Montant(cellules[^1].Texte);
             totalEuros += montantEuros;
             total += montantEuros;
