@@ -94,7 +94,7 @@ public static partial class LecturePdfLocale
         string? anciennete = Valeur(rangees, ReAnciennete(), PremiereDate);
         return new DonneesBulletin(Periode(rangees, textes), brut, retenues, irpf, net, patronales, string.Join("\n", textes),
             NomSalarie(nom), dni, affiliation,
-            DateTime.TryParse(anciennete, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime debut) ? (DateTime?)debut : null,
+            DateTime.TryParse(anciennete, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime debut) ? debut : null,
             coutEmpresa, textes.Any(t => RePagaExtra().IsMatch(t)), coutReconstitue);
     }
 
@@ -155,7 +155,7 @@ public static partial class LecturePdfLocale
         string chiffres = new(chaine.Where(char.IsDigit).ToArray());
         // Keeps only the digits and reads the last two as cents, so a dropped decimal comma is
         // restored. For example, "264660" becomes 2646.60.
-        decimal ocr = decimal.TryParse(chiffres, out decimal troid) ? troid / 100 : 0;
+        decimal ocr = decimal.TryParse(chiffres, out decimal nombre) ? nombre / 100 : 0;
         if (vraisemblable(ocr)) return (ocr, false);
         if (baseCotisation <= 0) return (0, false);                               // sans la base, pas de solution fiable
         decimal attendu = brut + baseCotisation * TauxPatronal;
@@ -180,7 +180,7 @@ public static partial class LecturePdfLocale
     /// <summary>Base de cotisation : montant de la rangée « Total » en marge gauche.</summary>
     private static decimal BaseCotisation(List<Rangee> rangees) =>
         rangees.Where(r => r.Cellules.Count >= 2 && r.Cellules[0].X < 60 && r.Cellules[0].Texte.Trim() == "Total")
-               .Select(r => (decimal?)Montant(r.Cellules[1].Texte)).FirstOrDefault(v => v > 0) ?? 0;
+               .Select(r => Montant(r.Cellules[1].Texte)).FirstOrDefault(v => v > 0) ?? 0;
 
     private static DateTime? Periode(List<Rangee> rangees, List<string> textes)
     {
