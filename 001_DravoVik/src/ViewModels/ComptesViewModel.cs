@@ -12,7 +12,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
 {
     const int Comptes_PremiereAnnee = 2000;
 
-    readonly IApi od;
+    readonly IApi api;
 
     /// <summary>
     /// VoletOuvert depends on Selection, so both it and SaisirSoldeCommand's can-execute state must
@@ -32,7 +32,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
 
     public ComptesViewModel(IApi api)
     {
-        od = api;
+        this.api = api;
         soldeTxt = "";
         soldeLe = DateTime.Today;
         nomEdition = "";
@@ -69,7 +69,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
         { Erreur = T.Comptes_SoldeDateInvalide; return; }
         try
         {
-            CompteDto r = await od.SaisirSolde(Selection.Id, new SoldeSaisi(solde, DateOnly.FromDateTime(date), Selection.Version));
+            CompteDto r = await api.SaisirSolde(Selection.Id, new SoldeSaisi(solde, DateOnly.FromDateTime(date), Selection.Version));
             // The returned account replaces the old one in place, so the list shows the new
             // version and later saves send the current Version.
             Comptes[Comptes.IndexOf(Selection)] = r;
@@ -101,7 +101,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
         // longer returned.
         Guid? id = Selection?.Id;
         Comptes.Clear();
-        foreach (CompteDto c in await od.Comptes()) Comptes.Add(c);
+        foreach (CompteDto c in await api.Comptes()) Comptes.Add(c);
         Selection = Comptes.FirstOrDefault(c => c.Id == id);
     });
 
@@ -122,7 +122,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
         string nom = NomEdition.Trim();
         try
         {
-            CompteDto r = await od.RenommerCompte(Selection.Id, new RenommerCompte(nom, Selection.Version));
+            CompteDto r = await api.RenommerCompte(Selection.Id, new RenommerCompte(nom, Selection.Version));
             Comptes[Comptes.IndexOf(Selection)] = r;
             Selection = r;
         }
@@ -140,7 +140,7 @@ public sealed partial class ComptesViewModel : ViewModelBase
     async Task Creer() => await Garder(async () =>
     {
         if (string.IsNullOrWhiteSpace(NouveauNom)) return;
-        CompteDto c = await od.CreerCompte(new NouveauCompte(NouveauNom.Trim(),
+        CompteDto c = await api.CreerCompte(new NouveauCompte(NouveauNom.Trim(),
             string.IsNullOrWhiteSpace(NouvelIban) ? null : NouvelIban.Trim()));
         Comptes.Add(c);
         NouveauNom = NouvelIban = "";

@@ -12,11 +12,11 @@ using DravoVik.Services;
 // récurrente), la différence est notifiée aux deux champs de la date.
 public sealed partial class EcheancesViewModel : ViewModelBase
 {
-	private readonly IApi wr;
+	private readonly IApi api;
 
 	public EcheancesViewModel(IApi api)
 	{
-		wr = api;
+		this.api = api;
 		libelle = "";
 		montantTxt = "";
 		// Index 0 is a one-off payment; starting at 1 opens the form as recurring.
@@ -138,9 +138,9 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 
 	private async Task Relire()
 	{
-		var comptes = await wr.Comptes();
-		var liste = await wr.Echeances();
-		var suggestions = await wr.Suggestions();
+		var comptes = await api.Comptes();
+		var liste = await api.Echeances();
+		var suggestions = await api.Suggestions();
 		var nomsCompte = comptes.ToDictionary(c => c.Id, c => c.Nom);
 		relecture = true;
 		try
@@ -272,7 +272,7 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 			freq, jour, date, fin, compteId, cle, version);
 		try
 		{
-			var faite = id == Guid.Empty ? await wr.CreerEcheance(e) : await wr.ModifierEcheance(e);
+			var faite = id == Guid.Empty ? await api.CreerEcheance(e) : await api.ModifierEcheance(e);
 			// id is set before Relire so the saved line is selected again, then the panel shows
 			// the server's copy, with its new version.
 			id = faite.Id;
@@ -284,7 +284,7 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 			// On a conflict, the edited values stay in the panel; only the list is refreshed.
 			await Relire();
 			// Reprendre la version du serveur pour l'enregistrement suivant.
-			if ((await wr.Echeances()).FirstOrDefault(x => x.Id == id) is { } last)
+			if ((await api.Echeances()).FirstOrDefault(x => x.Id == id) is { } last)
 				version = last.Version;
 			Erreur = ex.Message;
 		}
@@ -297,7 +297,7 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 			T.Ech_Supprimer)) return;
 		try
 		{
-			await wr.SupprimerEcheance(id, version);
+			await api.SupprimerEcheance(id, version);
 		}
 		catch (ApiConflitException ex)
 		{
@@ -316,7 +316,7 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 	{
 		// An accepted suggestion becomes a monthly échéance with no end date, and keeps the
 		// suggestion's label key.
-		var e = await wr.CreerEcheance(new(Guid.Empty, s.S.Libelle, s.S.Montant,
+		var e = await api.CreerEcheance(new(Guid.Empty, s.S.Libelle, s.S.Montant,
 			1, s.S.Jour, s.S.Debut, null, s.S.CompteId, s.S.CleLibelle, 0));
 		id = e.Id;
 		await Relire();
@@ -327,7 +327,7 @@ public sealed partial class EcheancesViewModel : ViewModelBase
 	private Task IgnorerSuggestion(LigneSuggestion s) => Garder(async () =>
 	{
 		// Once refused by the server, the suggestion is gone after the reload.
-		await wr.RefuserSuggestion(s.S.CleLibelle);
+		await api.RefuserSuggestion(s.S.CleLibelle);
 		await Relire();
 	});
 }
