@@ -10,7 +10,7 @@ namespace DravoVik.ViewModels;
 
 public sealed partial class ComptesViewModel : ViewModelBase
 {
-    const int Comptes_PremiereAnnee = 2000;
+    const int PremiereAnnee = 2000;
 
     readonly IApi api;
 
@@ -64,8 +64,8 @@ public sealed partial class ComptesViewModel : ViewModelBase
         DateTime date;
         if (Frequences.Lire(SoldeTxt) is decimal d && SoldeLe is { } dt) { solde = d; date = dt; }
         else { Erreur = T.Comptes_SoldeInvalide; return; }
-        // A balance date may not be in the future or before the year Comptes_PremiereAnnee.
-        if (date.Date > DateTime.Today || date.Year < Comptes_PremiereAnnee)
+        // A balance date may not be in the future or before the year PremiereAnnee.
+        if (date.Date > DateTime.Today || date.Year < PremiereAnnee)
         { Erreur = T.Comptes_SoldeDateInvalide; return; }
         try
         {
