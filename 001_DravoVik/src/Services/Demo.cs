@@ -20,7 +20,7 @@ public sealed class Demo : IApi
     public const string PngBase64 =
         "iVBORw0KGgoAAAANSUhEUgAAADAAAAAeCAIAAADlxgqWAAAAOElEQVR42u3OMQ0AMAgAMPyLmoiJ4OLYtRsbhDSpgMa5b5QQEhISEhIS2h7K+qMICQkJCQkJbQ81tQLbUxTj78oAAAAASUVORK5CYII=";
 
-    public string Foyer_ { get; }
+    public string Foyer { get; }
     public string EmailInvite { get; }
 
     private readonly List<CompteDto> comptes = new();
@@ -42,13 +42,13 @@ public sealed class Demo : IApi
     {
         var an = annee ?? DateTime.Today.Year;
         var mm = mois ?? DateTime.Today.Month;
-        string ctn, libellesBancaires, foyer, email;
+        string iban, nomCompte, foyer, email;
         string[] tiers;
         // la même trame dans chaque langue — un libellé en dur serait resté en français
         switch (langue)
         {
             case "es":
-                ctn = "ES00 0000 0000 0000 0000 0000"; libellesBancaires = "Cuenta corriente";
+                iban = "ES00 0000 0000 0000 0000 0000"; nomCompte = "Cuenta corriente";
                 foyer = "Familia García"; email = "lucia.garcia@ejemplo.es";
                 tiers = new[] { "Nómina Reformas Norte", "Alquiler del mes", "Supermercado Sol",
                                 "Factura de electricidad", "Supermercado Sol", "Venta Vinted",
@@ -56,21 +56,21 @@ public sealed class Demo : IApi
                 break;
             case "en":
                 // The English set uses the same Spanish-format account number as the Spanish one.
-                ctn = "ES00 0000 0000 0000 0000 0000"; libellesBancaires = "Current account";
+                iban = "ES00 0000 0000 0000 0000 0000"; nomCompte = "Current account";
                 foyer = "The Smiths"; email = "emma.smith@example.com";
                 tiers = new[] { "Salary Northwind Ltd", "Monthly rent", "Sunny Market",
                                 "Electricity bill", "Sunny Market", "Vinted sale",
                                 "Central Pharmacy", "Corner Bakery" };
                 break;
             default:
-                ctn = "FR76 0000 0000 0000 0000 0000 000"; libellesBancaires = "Compte courant";
+                iban = "FR76 0000 0000 0000 0000 0000 000"; nomCompte = "Compte courant";
                 foyer = "Famille Martin"; email = "claire.martin@exemple.fr";
                 tiers = new[] { "Salaire Atelier Nord", "Loyer du mois", "Supermarché Soleil",
                                 "Facture d'électricité", "Supermarché Soleil", "Vente Vinted",
                                 "Pharmacie Centrale", "Boulangerie du Coin" };
                 break;
         }
-        var compte = new CompteDto(new Guid("33333333-3333-3333-3333-333333333333"), libellesBancaires, ctn, 1);
+        var compte = new CompteDto(new Guid("33333333-3333-3333-3333-333333333333"), nomCompte, iban, 1);
         comptes.Add(compte);
         string nomTicket, nomOrdo, nomFacture;
         switch (langue)
@@ -88,7 +88,7 @@ public sealed class Demo : IApi
                 nomFacture = "facture-electricite.jpg";
                 break;
         }
-        Foyer_ = foyer;
+        Foyer = foyer;
         EmailInvite = email;
         // The third name is the supermarket, which also names every deposited receipt.
         tiersImport = tiers[2];
