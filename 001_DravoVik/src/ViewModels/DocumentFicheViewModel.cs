@@ -176,7 +176,7 @@ public sealed partial class DocumentFicheViewModel : ViewModelBase
         // The linked movement is shown only if it falls in the months fetched above. Otherwise
         // MouvementActuel stays null.
         if (doc.MouvementId is { } lie && mouvements.FirstOrDefault(m => m.Id == lie) is { } actuel)
-            MouvementActuel = New(actuel);
+            MouvementActuel = Ligne(actuel);
 
         // Candidates are offered only for an unlinked document with a known total.
         if (doc.MouvementId is not null || doc.Total is not { } total) return;
@@ -188,10 +188,10 @@ public sealed partial class DocumentFicheViewModel : ViewModelBase
         foreach (var m in mouvements
                      .Where(m => m.DocumentId is null && m.Montant == attendu && Math.Abs(m.Date.DayNumber - date.DayNumber) <= 7)
                      .OrderBy(m => m.Date))
-            Candidats.Add(New(m));
+            Candidats.Add(Ligne(m));
     }
 
-    internal static LigneMvt New(MouvementDto m) => new(m, Langues.Date(m.Date), m.Libelle, "",
+    internal static LigneMvt Ligne(MouvementDto m) => new(m, Langues.Date(m.Date), m.Libelle, "",
         Langues.Montant(m.Montant), m.Montant < 0);
 
     [RelayCommand]
