@@ -67,19 +67,19 @@ public sealed partial class MouvementsViewModel(IApi api, Action<Guid> ouvrirDoc
 		}
 		var noms = comptes.ToDictionary(c => c.Id, c => c.Nom);
 		// When the index is past the end of the list, null is passed, meaning all accounts.
-		var liste2 = await _api.Mouvements(Annee, Mois, ComptesChoix.Count > CompteIndex ? ComptesChoix[CompteIndex].Id : null);
+		var mouvements = await _api.Mouvements(Annee, Mois, ComptesChoix.Count > CompteIndex ? ComptesChoix[CompteIndex].Id : null);
 		// A pending target from Aller wins over the current selection; otherwise the same movement
 		// is picked again after the reload.
 		var aReselectionner = aSelectionner ?? Selection?.M.Id;
 		Lignes.Clear();
-		foreach (var m in liste2)
+		foreach (var m in mouvements)
 			Lignes.Add(new LigneMvt(m, Langues.Date(m.Date), m.Libelle, noms.GetValueOrDefault(m.CompteId, ""), Langues.Montant(m.Montant), m.Montant < 0));
 		Selection = Lignes.FirstOrDefault(l => l.M.Id == aReselectionner);
 		// The target is kept until it is actually found, so a later reload can still select it.
 		if (Selection is not null) aSelectionner = null;
-			// An empty name raises change for every property, which refreshes TitreMois and Vide
-			// after the lines are replaced.
-			OnPropertyChanged(string.Empty);
+		// An empty name raises change for every property, which refreshes TitreMois and Vide
+		// after the lines are replaced.
+		OnPropertyChanged(string.Empty);
 	});
 
 	// Le texte du document : d'abord "aucun document", puis le detail une fois charge,
