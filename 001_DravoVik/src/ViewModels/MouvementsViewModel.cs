@@ -44,12 +44,10 @@ public sealed partial class MouvementsViewModel(IApi api, Action<Guid> ouvrirDoc
 	public Task Charger() => Garder(async () =>
 	{
 		var comptes = await _api.Comptes();
-		var liste = new List<ChoixCompte> { new(null, T.Mouvements_TousComptes) };
-		liste.AddRange(comptes.Select(c => new ChoixCompte(c.Id, c.Nom)));
-		// Copying the built list lets SequenceEqual compare it with the current items before
-		// anything is cleared, so an unchanged account list leaves ComptesChoix and the index
-		// untouched.
-		var nouveaux = new List<ChoixCompte>([.. liste]);
+		var nouveaux = new List<ChoixCompte> { new(null, T.Mouvements_TousComptes) };
+		nouveaux.AddRange(comptes.Select(c => new ChoixCompte(c.Id, c.Nom)));
+		// SequenceEqual compares the built list with the current items before anything is
+		// cleared, so an unchanged account list leaves ComptesChoix and the index untouched.
 		// The chosen account's Id is read before the list is rebuilt, so the same account can be
 		// found again at its new position.
 		var courant = CompteIndex >= 0 && CompteIndex < ComptesChoix.Count ? ComptesChoix[CompteIndex].Id : null;
