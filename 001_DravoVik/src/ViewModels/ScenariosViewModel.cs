@@ -227,22 +227,22 @@ public sealed partial class ScenariosViewModel : ViewModelBase
         // e.g. an expense of 50 is stored as -50.
         var h = new HypotheseDto(Libelle.Trim(), SensIndex == 1 ? montant : -montant,
             debut, frequence, fin);
-        var taille = s.Hypotheses.ToList();
+        var hypotheses = s.Hypotheses.ToList();
         var saisie = (Libelle, MontantTxt, SensIndex, FrequenceIndex, Date, Fin, index);
 
         // An index past the end falls back to an append rather than throwing.
-        if (index >= 0 && index < taille.Count) taille[index] = h;
+        if (index >= 0 && index < hypotheses.Count) hypotheses[index] = h;
         else
         {
             // Un ajout : le formulaire passe ensuite sur l'hypothese ajoutee.
-            taille.Add(h);
+            hypotheses.Add(h);
             // After an append the index points at the new entry, so the reload in Enregistrer
             // keeps the form open on it; e.g. two entries plus one gives index 2.
-            index = taille.Count - 1;
+            index = hypotheses.Count - 1;
         }
 
         // Modifie ailleurs : la saisie revient dans le formulaire rouvert, sur la meme position.
-        await Enregistrer(s with { Hypotheses = taille }, () =>
+        await Enregistrer(s with { Hypotheses = hypotheses }, () =>
         {
             (Libelle, MontantTxt, SensIndex, FrequenceIndex, Date, Fin, index) = saisie;
             OnPropertyChanged(nameof(Titre));
@@ -253,12 +253,12 @@ public sealed partial class ScenariosViewModel : ViewModelBase
     [RelayCommand] private Task SupprimerHypothese() => Garder(async () =>
     {
         if (Choisi is not { } s || index < 0 || index >= s.Hypotheses.Count) return;
-        var taille = s.Hypotheses.ToList();
-        taille.RemoveAt(index);
+        var hypotheses = s.Hypotheses.ToList();
+        hypotheses.RemoveAt(index);
         // Reset before saving so the reload in Enregistrer finds no index to reselect and does not
         // load a neighbouring entry into the form.
         index = -1;
-        await Enregistrer(s with { Hypotheses = taille }, null);
+        await Enregistrer(s with { Hypotheses = hypotheses }, null);
         Fermer();   // le formulaire servait l'hypothese supprimee
     });
 
