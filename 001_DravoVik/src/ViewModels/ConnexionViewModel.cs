@@ -459,7 +459,7 @@ public sealed partial class ConnexionViewModel : ViewModelBase
     {
         // Only at sign-up. Nine characters are refused here, ten are accepted. Login sends
         // whatever was typed.
-        if (Inscription && MotDePasse.Length < 10)
+        if (Inscription && MotDePasse.Length < MotDePasseViewModel.Minimum)
         {
             // Au même minimum qu'un lien de récupération ; le serveur tranchait là où
             // l'autre formulaire préviendrait.
