@@ -467,8 +467,7 @@ public sealed partial class ConnexionViewModel : ViewModelBase
             return;
         }
 
-        SessionDto session;
-        session = Inscription
+        SessionDto session = Inscription
             ? await api.Inscrire(new Inscription(Email.Trim(), MotDePasse, NomFoyer.Trim(), Langues.Codes[LangueIndex]))
             : await api.Connecter(new Connexion(Email.Trim(), MotDePasse));
 
