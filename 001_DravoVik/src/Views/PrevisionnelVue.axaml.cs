@@ -17,8 +17,6 @@ public partial class PrevisionnelVue : UserControl
 {
     private PrevisionnelViewModel? suivi;
 
-    private const int Calcul12 = 12;
-
     public PrevisionnelVue()
     {
         InitializeComponent();
@@ -26,7 +24,7 @@ public partial class PrevisionnelVue : UserControl
         // Les colonnes des mois sont créées ici, au code-behind, au plus 12.
         // Leur en-tête est assemblé ensuite, par Titres, à partir des noms de
         // mois fournis par le ViewModel.
-        for (var d = 0; d < Calcul12; d++)
+        for (var d = 0; d < Previsionnel.Calcul.NombreMois; d++)
         {
             // Each cell template closes over its own copy of the index; a closure over d would see
             // the loop's final value, 12, in every column.
