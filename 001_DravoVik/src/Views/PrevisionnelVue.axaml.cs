@@ -79,9 +79,8 @@ public partial class PrevisionnelVue : UserControl
             VueEcheances.TableauEcheances,
             VueScenarios.TableauHypotheses
         ];
-        foreach (var tableau in tableaux)
+        foreach (var t in tableaux)
         {
-            var t = tableau;
             var nom = "Prevision." + t.Name;
             PositionsFenetres.SuivreDetail(t, nom);
             t.ColumnReordered += (_, _) => PositionsFenetres.RetenirDetail(t, nom);
