@@ -63,7 +63,7 @@ public sealed class ApiHttp : IApi
         {
             // Only the secret part of the stored pair matters here; a missing entry gives a null
             // value and an absent session.
-            string? valeur = Secrets.Lire(ServiceTrousseau)?.Item2;
+            string? valeur = Secrets.Lire(ServiceTrousseau)?.Valeur;
             // A row rejected by Lue leaves the session absent, and the keychain entry is kept as
             // it is.
             SessionCourante = valeur is not null ? Lue(valeur) : null;
