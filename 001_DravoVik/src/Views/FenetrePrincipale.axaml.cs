@@ -19,12 +19,12 @@ public partial class FenetrePrincipale : Window
         InitializeComponent();
         Fenetres.AttacherMenus(this);
         # pragma warning disable CA1416 // platform OS détectée à l'exécution
-        var compte = OperatingSystem.IsMacOS() ? "Meta+Alt+S" : "Ctrl+Shift+S";
+        var menu = OperatingSystem.IsMacOS() ? "Meta+Alt+S" : "Ctrl+Shift+S";
         var recherche = OperatingSystem.IsMacOS() ? "Meta+K" : "Ctrl+K";
         # pragma warning restore CA1416
         // The null-forgiving access relies on Raccourci running the action only while branche is
         // non-null and Connecte is true.
-        Raccourci(compte, () => branche!.BasculerMenuCommand.Execute(null));
+        Raccourci(menu, () => branche!.BasculerMenuCommand.Execute(null));
         Raccourci(recherche, () => branche!.AllerRechercheCommand.Execute(null));
         BarreMenus.IsVisible = OperatingSystem.IsWindows();
         DataContextChanged += (_, _) =>
