@@ -29,8 +29,8 @@ public static class Nouveautes
         catch (JsonException) { return new(); }
 
         return (entrees ?? new())
-            .Select(e => (Parts: Version.TryParse(e.Key, out var v), Version: v!, e.Value))
-            .Where(x => x.Parts && x.Version > apres && x.Version <= jusqua)
+            .Select(e => (Valide: Version.TryParse(e.Key, out var v), Version: v!, e.Value))
+            .Where(x => x.Valide && x.Version > apres && x.Version <= jusqua)
             .Select(x => {
                 var choisies = langue switch { "es" => x.Value.Es, "en" => x.Value.En, _ => null };
                 var lignes = choisies is { Length: > 0 } ? choisies : x.Value.Fr;
