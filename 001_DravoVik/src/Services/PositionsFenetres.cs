@@ -242,15 +242,15 @@ public static class PositionsFenetres
 
 	public static void AppliquerPartages(Window w, List<double> tailles)
 	{
-		List<(Avalonia.Controls.Grid grille, bool dessus)> les = Partagees(w).ToList();
+		List<(Avalonia.Controls.Grid grille, bool dessus)> partagees = Partagees(w).ToList();
 
 		// Un différend de structure (autre nombre, taille nulle) ne se soigne pas à moitié.
-		if (tailles.Count != 2 * les.Count || tailles.Any(x => x <= 0))
+		if (tailles.Count != 2 * partagees.Count || tailles.Any(x => x <= 0))
 			return;
 		// Chaque taille garde son unité : fixe si elle l'était, pondérée sinon.
 		GridLength Taille(GridLength avant, double valeur) =>
 			new(valeur, avant.IsAbsolute ? GridUnitType.Pixel : GridUnitType.Star);
-		foreach (((Avalonia.Controls.Grid grille, bool dessus) p, int i) in les.Select((p, i) => (p, i)))
+		foreach (((Avalonia.Controls.Grid grille, bool dessus) p, int i) in partagees.Select((p, i) => (p, i)))
 		{
 			if (p.dessus)
 			{
@@ -263,12 +263,12 @@ public static class PositionsFenetres
 			}
 			else
 			{
-				Avalonia.Controls.ColumnDefinition haut = p.grille.ColumnDefinitions[0],
-					bas = p.grille.ColumnDefinitions[2];
+				Avalonia.Controls.ColumnDefinition gauche = p.grille.ColumnDefinitions[0],
+					droite = p.grille.ColumnDefinitions[2];
 				GridLength h = Taille(p.grille.ColumnDefinitions[0].Width, tailles[2 * i]);
 				GridLength b = Taille(p.grille.ColumnDefinitions[2].Width, tailles[2 * i + 1]);
-				haut.Width = h;
-				bas.Width = b;
+				gauche.Width = h;
+				droite.Width = b;
 			}
 		}
 	}
