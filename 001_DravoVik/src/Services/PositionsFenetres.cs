@@ -256,19 +256,15 @@ public static class PositionsFenetres
 			{
 				Avalonia.Controls.RowDefinition haut = p.grille.RowDefinitions[0],
 					bas = p.grille.RowDefinitions[2];
-				GridLength h = Taille(p.grille.RowDefinitions[0].Height, tailles[2 * i]);
-				GridLength b = Taille(p.grille.RowDefinitions[2].Height, tailles[2 * i + 1]);
-				haut.Height = h;
-				bas.Height = b;
+				haut.Height = Taille(haut.Height, tailles[2 * i]);
+				bas.Height = Taille(bas.Height, tailles[2 * i + 1]);
 			}
 			else
 			{
 				Avalonia.Controls.ColumnDefinition gauche = p.grille.ColumnDefinitions[0],
 					droite = p.grille.ColumnDefinitions[2];
-				GridLength h = Taille(p.grille.ColumnDefinitions[0].Width, tailles[2 * i]);
-				GridLength b = Taille(p.grille.ColumnDefinitions[2].Width, tailles[2 * i + 1]);
-				gauche.Width = h;
-				droite.Width = b;
+				gauche.Width = Taille(gauche.Width, tailles[2 * i]);
+				droite.Width = Taille(droite.Width, tailles[2 * i + 1]);
 			}
 		}
 	}
