@@ -117,7 +117,7 @@ public static class Langues
     public static string F(string modele, params object?[] valeurs) => string.Format(Francais, modele, valeurs);
 
     /// <summary>Sépare un libellé du détail qui suit (« Statuts : … »), avec l'espace devant les deux-points que veut la typographie française ; les autres langues n'en mettent pas.</summary>
-    public static string Deux(string libelle, string? langue = null) => libelle + ((langue ?? CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) == "fr" ? " : " : ": ");
+    public static string DeuxPoints(string libelle, string? langue = null) => libelle + ((langue ?? CultureInfo.CurrentUICulture.TwoLetterISOLanguageName) == "fr" ? " : " : ": ");
 
     /// <summary>Un texte de l'application dans une langue donnée ; son nom s'il manque.</summary>
     public static string Texte(string nom, string langue) => T.ResourceManager.GetString(nom, CultureInfo.GetCultureInfo(langue)) ?? nom;
