@@ -5,7 +5,7 @@ using DravoVik.ViewModels;
 namespace DravoVik.Views;
 
 /// <summary>
-/// Implémente all interaction entre la Vue et le ViewModel pour la vue MotDePasseVue
+/// Implémente toute l'interaction entre la vue et le ViewModel pour la vue MotDePasseVue
 /// </summary>
 public partial class MotDePasseVue : UserControl
 {
