@@ -237,8 +237,21 @@ public static class PositionsFenetres
 	/// </summary>
 	private static List<double> MesurerPartages(Window w) =>
 		Partagees(w).SelectMany(p => p.dessus
-			? new[] { p.grille.RowDefinitions[0].ActualHeight, p.grille.RowDefinitions[2].ActualHeight }
-			: new[] { p.grille.ColumnDefinitions[0].ActualWidth, p.grille.ColumnDefinitions[2].ActualWidth }).ToList();
+			? new[] { Taille(p.grille.RowDefinitions[0]), Taille(p.grille.RowDefinitions[2]) }
+			: new[] { Taille(p.grille.ColumnDefinitions[0]), Taille(p.grille.ColumnDefinitions[2]) }).ToList();
+
+	// Une part jamais affichée (sa page ne l'a pas été) mesure 0 : elle donne la taille qu'elle porte.
+	private static double Taille(Avalonia.Controls.RowDefinition r) => r.ActualHeight > 0 ? r.ActualHeight : r.Height.Value;
+	private static double Taille(Avalonia.Controls.ColumnDefinition c) => c.ActualWidth > 0 ? c.ActualWidth : c.Width.Value;
+
+	/// <summary>
+	/// Repose les tailles retenues des parts d'une fenêtre, une fois son contenu en place.
+	/// </summary>
+	public static void SuivrePartages(Window w, string cle)
+	{
+		if (Places.TryGetValue(cle, out Place? p) && p.Partages is { } partages)
+			AppliquerPartages(w, partages);
+	}
 
 	public static void AppliquerPartages(Window w, List<double> tailles)
 	{

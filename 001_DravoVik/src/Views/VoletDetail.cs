@@ -42,12 +42,10 @@ public sealed class VoletDetail : Grid
     private readonly Button fermer = new() { Content = "✕", VerticalAlignment = VerticalAlignment.Top };
     private readonly GridSplitter partage = new() { Width = 6, ResizeDirection = GridResizeDirection.Columns };
     private readonly Border volet = new() { Padding = new Thickness(16) };
-    // La largeur du volet, gardée quand il se ferme pour qu'il rouvre à la même.
-    private GridLength largeur = new(320);
 
     public VoletDetail()
     {
-        ColumnDefinitions = new ColumnDefinitions("*,Auto,0");
+        ColumnDefinitions = new ColumnDefinitions("*,Auto,320");
         partage.Classes.Add("partage");
         volet.Classes.Add("verre");
         var haut = new DockPanel { Margin = new Thickness(0, 0, 0, 12) };
@@ -84,8 +82,9 @@ public sealed class VoletDetail : Grid
 
     private void Ouvrir(bool ouvert)
     {
-        if (!ouvert && ColumnDefinitions[2].Width.Value > 0) largeur = ColumnDefinitions[2].Width;
-        ColumnDefinitions[2].Width = ouvert ? largeur : new GridLength(0);
+        // Fermé, le volet garde la largeur de sa colonne, qu'il rouvre à la même : la liste
+        // s'étend alors sur les trois colonnes.
+        SetColumnSpan(contenu, ouvert ? 1 : 3);
         partage.IsVisible = volet.IsVisible = ouvert;
         if (Contenu is DataGrid grille)
             foreach (var colonne in grille.Columns.Where(c => c.Tag is "secondaire")) colonne.IsVisible = !ouvert;

@@ -397,6 +397,31 @@ public sealed class PagesTests : IDisposable
         Assert.Equal((900d, 650d), (w2.Width, w2.Height));
     }
 
+    // La part d'une page, réglée volet fermé, revient au démarrage suivant une fois l'application ouverte.
+    [AvaloniaFact]
+    public void LesPartsDeLaFenetreSontRetenues()
+    {
+        static (FenetrePrincipale, VoletDetail) Demarrer()
+        {
+            var vm = Connexion();
+            var f = new FenetrePrincipale { DataContext = vm };
+            PositionsFenetres.Suivre(f, "Principale");
+            f.Show();
+            vm.EntrerDemoCommand.Execute(null);
+            vm.AllerMouvementsCommand.Execute(null);
+            Dispatcher.UIThread.RunJobs();
+            return (f, f.GetVisualDescendants().OfType<VoletDetail>().Single(v => v.Name == "VoletMouvements"));
+        }
+        var (f, volet) = Demarrer();
+        volet.ColumnDefinitions[2].Width = new(250);
+        f.UpdateLayout();
+        f.Close();
+        (f, volet) = Demarrer();
+        f.UpdateLayout();
+        Assert.False(volet.EstOuvert);
+        Assert.Equal(250, volet.ColumnDefinitions[2].ActualWidth);
+    }
+
     // Les saisies refusées laissent un message, sans rien envoyer.
     [AvaloniaTheory]
     [InlineData("fiche-total", "Fiche_MontantInvalide")]
