@@ -284,13 +284,17 @@ public static class PositionsFenetres
 
 	private static void Retenir(Window w, string cle)
 	{
+		List<double>? partages = MesurerPartages(w);
+		// Sans ses pages (à l'écran de connexion), la fenêtre garde les parts retenues avant.
+		if (partages.Count == 0 && Places.TryGetValue(cle, out Place? avant))
+			partages = avant.Partages;
 		// Une fenêtre refermée agrandie ne retient pas sa nouvelle taille : on garde la place
 		// d'avant, et l'état à part, pour la rétablir agrandie à l'identique. Les colonnes,
 		// elles, se retiennent.
 		Places[cle] = w.WindowState != WindowState.Normal && Places.TryGetValue(cle, out Place? p)
-			? p with { Colonnes = Mesurer(Grilles(w)), Partages = MesurerPartages(w) }
+			? p with { Colonnes = Mesurer(Grilles(w)), Partages = partages }
 			: new(w.Position.X, w.Position.Y, w.ClientSize.Width, w.ClientSize.Height, Mesurer(Grilles(w)),
-				Partages: MesurerPartages(w));
+				Partages: partages);
 		// A minimized window is stored as normal, so it never reopens minimized.
 		Places[cle] = Places[cle] with
 		{

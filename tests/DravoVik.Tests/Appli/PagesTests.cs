@@ -397,28 +397,33 @@ public sealed class PagesTests : IDisposable
         Assert.Equal((900d, 650d), (w2.Width, w2.Height));
     }
 
-    // La part d'une page, réglée volet fermé, revient au démarrage suivant une fois l'application ouverte.
+    // La part d'une page, réglée volet fermé, revient au démarrage suivant une fois l'application ouverte,
+    // même après une fermeture à l'écran de connexion.
     [AvaloniaFact]
     public void LesPartsDeLaFenetreSontRetenues()
     {
-        static (FenetrePrincipale, VoletDetail) Demarrer()
+        static (FenetrePrincipale, VoletDetail?) Demarrer(bool entrer = true)
         {
             var vm = Connexion();
             var f = new FenetrePrincipale { DataContext = vm };
             PositionsFenetres.Suivre(f, "Principale");
             f.Show();
-            vm.EntrerDemoCommand.Execute(null);
-            vm.AllerMouvementsCommand.Execute(null);
+            if (entrer)
+            {
+                vm.EntrerDemoCommand.Execute(null);
+                vm.AllerMouvementsCommand.Execute(null);
+            }
             Dispatcher.UIThread.RunJobs();
-            return (f, f.GetVisualDescendants().OfType<VoletDetail>().Single(v => v.Name == "VoletMouvements"));
+            f.UpdateLayout();
+            return (f, f.GetVisualDescendants().OfType<VoletDetail>().SingleOrDefault(v => v.Name == "VoletMouvements"));
         }
         var (f, volet) = Demarrer();
-        volet.ColumnDefinitions[2].Width = new(250);
+        volet!.ColumnDefinitions[2].Width = new(250);
         f.UpdateLayout();
         f.Close();
+        Demarrer(entrer: false).Item1.Close();
         (f, volet) = Demarrer();
-        f.UpdateLayout();
-        Assert.False(volet.EstOuvert);
+        Assert.False(volet!.EstOuvert);
         Assert.Equal(250, volet.ColumnDefinitions[2].ActualWidth);
     }
 
