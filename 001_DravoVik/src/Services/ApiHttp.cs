@@ -168,6 +168,11 @@ public sealed class ApiHttp : IApi
     private async Task<R> Lire<R>(HttpMethod m, string url, object? corps = null, bool authentifie = true)
     {
         using HttpResponseMessage r = await Envoyer(m, url, corps is null ? null : JsonContent.Create(corps, options: Json), authentifie);
+        return await Corps<R>(r);
+    }
+
+    private static async Task<R> Corps<R>(HttpResponseMessage r)
+    {
         try
         {
             // A body that cannot be read or parsed is reported as a network error, not as a server
@@ -253,12 +258,7 @@ public sealed class ApiHttp : IApi
             form.Add(new StringContent(c.ToString()), "compteId");
         }
         using HttpResponseMessage r = await Envoyer(HttpMethod.Post, "/documents", form, session: session);
-        // As in Lire, a body that cannot be read or parsed is reported as a network error.
-        try { return (await r.Content.ReadFromJsonAsync<DocumentDto>(Json))!; }
-        catch (Exception exc) when (exc is JsonException or IOException or HttpRequestException or NotSupportedException)
-        {
-            throw new ApiException(T.Err_Reseau);
-        }
+        return await Corps<DocumentDto>(r);
     }
 
     public async Task<IReadOnlyList<DocumentDto>> Documents(string? etat) =>
