@@ -284,14 +284,15 @@ public static class PositionsFenetres
 
 	private static void Retenir(Window w, string cle)
 	{
+		Places.TryGetValue(cle, out Place? p);
 		List<double>? partages = MesurerPartages(w);
 		// Sans ses pages (à l'écran de connexion), la fenêtre garde les parts retenues avant.
-		if (partages.Count == 0 && Places.TryGetValue(cle, out Place? avant))
-			partages = avant.Partages;
+		if (partages.Count == 0 && p is not null)
+			partages = p.Partages;
 		// Une fenêtre refermée agrandie ne retient pas sa nouvelle taille : on garde la place
 		// d'avant, et l'état à part, pour la rétablir agrandie à l'identique. Les colonnes,
 		// elles, se retiennent.
-		Places[cle] = w.WindowState != WindowState.Normal && Places.TryGetValue(cle, out Place? p)
+		Places[cle] = w.WindowState != WindowState.Normal && p is not null
 			? p with { Colonnes = Mesurer(Grilles(w)), Partages = partages }
 			: new(w.Position.X, w.Position.Y, w.ClientSize.Width, w.ClientSize.Height, Mesurer(Grilles(w)),
 				Partages: partages);
