@@ -30,13 +30,14 @@ public sealed class PagesTests : IDisposable
         appli.Dispose();
     }
 
-    // Le programme dans sa fenêtre, entré en démo.
-    static (ConnexionViewModel, FenetrePrincipale) Fenetre()
+    // Le programme dans sa fenêtre, suivie comme App la suit, entré en démo sauf s'il reste à la connexion.
+    static (ConnexionViewModel, FenetrePrincipale) Fenetre(bool entrer = true)
     {
         var vm = Connexion();
         var f = new FenetrePrincipale { DataContext = vm };
+        PositionsFenetres.Suivre(f, "Principale");
         f.Show();
-        vm.EntrerDemoCommand.Execute(null);
+        if (entrer) vm.EntrerDemoCommand.Execute(null);
         Dispatcher.UIThread.RunJobs();
         return (vm, f);
     }
@@ -402,28 +403,21 @@ public sealed class PagesTests : IDisposable
     [AvaloniaFact]
     public void LesPartsDeLaFenetreSontRetenues()
     {
-        static (FenetrePrincipale, VoletDetail?) Demarrer(bool entrer = true)
+        static VoletDetail Mouvements(ConnexionViewModel vm, Window f)
         {
-            var vm = Connexion();
-            var f = new FenetrePrincipale { DataContext = vm };
-            PositionsFenetres.Suivre(f, "Principale");
-            f.Show();
-            if (entrer)
-            {
-                vm.EntrerDemoCommand.Execute(null);
-                vm.AllerMouvementsCommand.Execute(null);
-            }
+            vm.AllerMouvementsCommand.Execute(null);
             Dispatcher.UIThread.RunJobs();
             f.UpdateLayout();
-            return (f, f.GetVisualDescendants().OfType<VoletDetail>().SingleOrDefault(v => v.Name == "VoletMouvements"));
+            return f.GetVisualDescendants().OfType<VoletDetail>().Single(v => v.Name == "VoletMouvements");
         }
-        var (f, volet) = Demarrer();
-        volet!.ColumnDefinitions[2].Width = new(250);
+        var (vm, f) = Fenetre();
+        Mouvements(vm, f).ColumnDefinitions[2].Width = new(250);
         f.UpdateLayout();
         f.Close();
-        Demarrer(entrer: false).Item1.Close();
-        (f, volet) = Demarrer();
-        Assert.False(volet!.EstOuvert);
+        Fenetre(entrer: false).Item2.Close();
+        (vm, f) = Fenetre();
+        var volet = Mouvements(vm, f);
+        Assert.False(volet.EstOuvert);
         Assert.Equal(250, volet.ColumnDefinitions[2].ActualWidth);
     }
 
